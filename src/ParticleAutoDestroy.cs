@@ -1,0 +1,32 @@
+using UnityEngine;
+
+public class ParticleAutoDestroy : MonoBehaviour
+{
+
+    private ParticleSystem[] particleSystems;
+    // Use this for initialization
+    void Start()
+    {
+        particleSystems = GetComponentsInChildren<ParticleSystem>();
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        var test = true;
+        // The object is destroyed once every child system has stopped. Having no child systems at
+        // all also counts, so such an object is destroyed on its first Update.
+        foreach (var item in particleSystems)
+        {
+            if (!item.isStopped)
+            {
+                test = false;
+            }
+        }
+
+
+        if (test)
+            Destroy(this.gameObject);
+
+    }
+}
