@@ -1,8 +1,5 @@
 using System.Collections;
 using DG.Tweening;
-using DK;
-using EventHandler;
-using ModularFramework.Core;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;

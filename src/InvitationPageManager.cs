@@ -1,4 +1,3 @@
-using StoryBoard;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

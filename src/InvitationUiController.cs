@@ -1,5 +1,3 @@
-using DeviceControl.code;
-using DK;
 using UnityEngine;
 
 public class InvitationUiController : LevelUIController

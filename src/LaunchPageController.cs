@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using CallBacks;
-using ModularFramework.Core;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -26,11 +26,11 @@ public class StoryBoardPopup : BasePopUp
     /// </summary>
     protected override IEnumerator Start()
     {
-        List<Asset> preLoads = new List<Asset>();
+        List<BasePageManager.Asset> preLoads = new List<BasePageManager.Asset>();
         preLoads.AddRange(preLoadTextures);
-        Asset asset = new Asset() { path = bgUrl, type = AssetType.Texture2D };
+        BasePageManager.Asset asset = new BasePageManager.Asset() { path = bgUrl, type = BasePageManager.AssetType.Texture2D };
         preLoads.Add(asset);
-        asset = new Asset() { path = txtInfoUrl, type = AssetType.Texture2D };
+        asset = new BasePageManager.Asset() { path = txtInfoUrl, type = BasePageManager.AssetType.Texture2D };
         preLoads.Add(asset);
         preLoadTextures = preLoads.ToArray();
         return base.Start();

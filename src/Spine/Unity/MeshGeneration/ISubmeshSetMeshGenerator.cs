@@ -1,4 +1,3 @@
-using UnityEngine.Rendering;
 
 namespace Spine.Unity.MeshGeneration {
 	public interface ISubmeshSetMeshGenerator {
