@@ -43,7 +43,7 @@ namespace UnityEngine.UI
             if (rt == null) return false;
             Vector3 pos = rt.position;
             Vector3 scale = rt.lossyScale;
-            Vector2 size = rt.sizeDelta;
+            Vector2 size = rt.rect.size;
             Vector2 pivot = rt.pivot;
             float w = size.x * scale.x, h = size.y * scale.y;
             float x0 = pos.x - w * pivot.x, y0 = pos.y - h * pivot.y;
