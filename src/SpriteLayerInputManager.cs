@@ -32,7 +32,8 @@ public class SpriteLayerInputManager : MonoBehaviour
         {
             m_pressed = OverUI() ? null : ObjectUnderPointer();
         }
-        else if (Input.GetMouseButtonUp(0))
+        // Not "else": a quick tap can press and release within one frame.
+        if (Input.GetMouseButtonUp(0))
         {
             var pressed = m_pressed;
             m_pressed = null;

@@ -78,7 +78,8 @@ namespace UnityEngine.EventSystems
         }
 
         // An active, enabled raycast-target Graphic whose screen rect holds the point, or null;
-        // ICanvasRaycastFilter components on its object may let the point through.
+        // ICanvasRaycastFilter components on its object or its parents may let the point through
+        // (as Unity's Graphic.Raycast: a dragged BaseTool lets hits through its child images too).
         internal static Graphic RaycastGraphic(Vector2 screenPoint)
         {
             foreach (Graphic g in Object.FindObjectsOfType<Graphic>())
@@ -91,11 +92,14 @@ namespace UnityEngine.EventSystems
 
         private static bool PassesFilters(Graphic g, Vector2 screenPoint)
         {
-            foreach (ICanvasRaycastFilter filter in g.GetComponents<ICanvasRaycastFilter>())
+            for (Transform t = g.transform; t != null; t = t.parent)
             {
-                Behaviour b = filter as Behaviour;
-                if (b != null && !b.isActiveAndEnabled) continue;
-                if (!filter.IsRaycastLocationValid(screenPoint, null)) return false;
+                foreach (ICanvasRaycastFilter filter in t.GetComponents<ICanvasRaycastFilter>())
+                {
+                    Behaviour b = filter as Behaviour;
+                    if (b != null && !b.isActiveAndEnabled) continue;
+                    if (!filter.IsRaycastLocationValid(screenPoint, null)) return false;
+                }
             }
             return true;
         }

@@ -768,9 +768,24 @@ namespace UnityEngine
             Guarded guard = new Guarded();
             if (!additive)
             {
-                foreach (GameObject root in s_Roots.ToArray())
+                List<GameObject> unloading = s_Roots.FindAll(r => !r.m_DontDestroy && !r.m_Destroyed);
+                // As in Unity, the whole scene gets OnDisable before anything in it gets OnDestroy,
+                // so OnDisable may still reach the scene's singletons (Indicators.Instance).
+                foreach (GameObject root in unloading)
                 {
-                    if (!root.m_DontDestroy && !root.m_Destroyed) guard.Run(() => DestroyNow(root));
+                    foreach (GameObject g in Subtree(root))
+                    {
+                        foreach (Component c in g.m_Components.ToArray())
+                        {
+                            if (!c.m_EnableCalled) continue;
+                            c.m_EnableCalled = false;
+                            guard.Run(() => Messages.Call(c, "OnDisable"));
+                        }
+                    }
+                }
+                foreach (GameObject root in unloading)
+                {
+                    if (!root.m_Destroyed) guard.Run(() => DestroyNow(root));
                 }
             }
             StandIn.SceneName = name;

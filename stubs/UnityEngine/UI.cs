@@ -1,6 +1,7 @@
 // Stand-in for Unity's UI (UnityEngine.UI: Graphic, Image, RawImage, Text, Selectable, Button,
-// Toggle, Slider, ScrollRect) plus UnityEngine.CanvasGroup and ICanvasRaycastFilter: the state the
-// game's scripts read and write, and the click behaviour of Button and Toggle. Nothing is drawn.
+// Toggle, ToggleGroup, Slider, ScrollRect) plus UnityEngine.CanvasGroup and ICanvasRaycastFilter:
+// the state the game's scripts read and write, and the click behaviour of Button and Toggle
+// (a group keeps one of its toggles on). Nothing is drawn.
 // UI objects live in screen pixels (a Screen Space Overlay canvas), so a graphic's screen rect is
 // its world position +- sizeDelta * lossyScale around its pivot.
 using System;
@@ -133,14 +134,22 @@ namespace UnityEngine.UI
 
         public ToggleEvent onValueChanged = new ToggleEvent();
 
-        // Setting a different value raises onValueChanged.
+        // The inspector's group (a set of icons of which one is chosen), or null.
+        public ToggleGroup group;
+
+        // Setting a different value raises onValueChanged. In an active group, turning this one on
+        // first turns the group's other active toggles off; the last one on stays on unless the
+        // group allows switching off.
         public bool isOn
         {
             get { return m_IsOn; }
             set
             {
                 if (m_IsOn == value) return;
+                bool grouped = group != null && group.isActiveAndEnabled && isActiveAndEnabled;
+                if (grouped && !value && !group.allowSwitchOff && !group.AnyOtherOn(this)) return;
                 m_IsOn = value;
+                if (grouped && value) group.SwitchOthersOff(this);
                 onValueChanged.Invoke(value);
             }
         }
@@ -151,6 +160,24 @@ namespace UnityEngine.UI
         {
             if (!AcceptsPointer()) return;
             isOn = !isOn;
+        }
+    }
+
+    public class ToggleGroup : MonoBehaviour
+    {
+        public bool allowSwitchOff;
+
+        internal bool AnyOtherOn(Toggle except)
+        {
+            foreach (Toggle t in Object.FindObjectsOfType<Toggle>())
+                if (t != except && t.group == this && t.isActiveAndEnabled && t.isOn) return true;
+            return false;
+        }
+
+        internal void SwitchOthersOff(Toggle on)
+        {
+            foreach (Toggle t in Object.FindObjectsOfType<Toggle>())
+                if (t != on && t.group == this && t.isActiveAndEnabled && t.isOn) t.isOn = false;
         }
     }
 
