@@ -78,8 +78,9 @@ public class Loading : MonoBehaviour
         m_cover = go.AddComponent<Image>();
         m_cover.color = new Color(0, 0, 0, 1);
         m_cover.raycastTarget = true;
-        m_cover.rectTransform.sizeDelta = new Vector2(Screen.width, Screen.height);
-        m_cover.rectTransform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+        m_cover.rectTransform.sizeDelta = new Vector2(Native2dScreenUtil.GetScreenWidth(), Native2dScreenUtil.GetScreenHeight());
+        Vector3 center = Native2dScreenUtil.GetScreenCenter();
+        m_cover.rectTransform.position = new Vector3(center.x, center.y, 0);
     }
 
     /// <summary>

@@ -199,59 +199,31 @@ public class UGUIDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
         m_hovering = false;
     }
 
+    /// <summary>
+    /// The pointer in the world: the canvas is a camera canvas, so UI tools and sprites share the
+    /// main camera's world units.
+    /// </summary>
     private Vector3 PointerWorld(PointerEventData eventData)
     {
-        Vector3 screen = eventData != null ? new Vector3(eventData.position.x, eventData.position.y, 0) : Input.mousePosition;
-        return ScreenToWorld(screen, dragTarget);
-    }
-
-    /// <summary>
-    /// UI objects live in screen pixels, world objects in the main camera's world space.
-    /// </summary>
-    internal static Vector3 ScreenToWorld(Vector3 screen, Transform like)
-    {
-        Vector3 p = screen;
-        if (!(like is RectTransform) && Camera.main != null)
-            p = Camera.main.ScreenToWorldPoint(screen);
-        p.z = like.position.z;
+        Vector3 p = eventData != null ? new Vector3(eventData.position.x, eventData.position.y, 0) : Input.mousePosition;
+        if (Camera.main != null)
+            p = Camera.main.ScreenToWorldPoint(p);
+        p.z = dragTarget.position.z;
         return p;
     }
 
     /// <summary>
-    /// Enabled colliders under a transform's position, UI colliders tested in screen pixels and
-    /// world colliders in world units, leaving out the dragged object's own.
+    /// Enabled colliders under a transform's position, leaving out the dragged object's own.
     /// </summary>
     internal static Collider2D[] CollidersUnder(Transform at, Transform dragged)
     {
-        Vector3 point = at.position;
-        Vector3 screen = point, world = point;
-        var cam = Camera.main;
-        if (cam != null)
-        {
-            if (at is RectTransform)
-                world = cam.ScreenToWorldPoint(point);
-            else
-                screen = cam.WorldToScreenPoint(point);
-        }
-
         var result = new List<Collider2D>();
-        Collect(result, Physics2D.OverlapPointAll(screen, -1), true, dragged);
-        Collect(result, Physics2D.OverlapPointAll(world, -1), false, dragged);
-        return result.ToArray();
-    }
-
-    private static void Collect(List<Collider2D> result, Collider2D[] hits, bool ui, Transform dragged)
-    {
-        if (hits == null)
-            return;
-        foreach (var col in hits)
+        foreach (var col in Physics2D.OverlapPointAll(at.position, -1))
         {
-            if (col == null || (col.transform is RectTransform) != ui || result.Contains(col))
-                continue;
-            if (IsUnder(col.transform, dragged))
-                continue;
-            result.Add(col);
+            if (col != null && !IsUnder(col.transform, dragged))
+                result.Add(col);
         }
+        return result.ToArray();
     }
 
     private static bool IsUnder(Transform t, Transform root)

@@ -77,14 +77,17 @@ namespace UnityEngine.EventSystems
             return IsPointerOverGameObject();
         }
 
-        // An active, enabled raycast-target Graphic whose screen rect holds the point, or null;
+        // An active, enabled raycast-target Graphic whose world rect holds the point (mapped through
+        // Camera.main when there is one), or null;
         // ICanvasRaycastFilter components on its object or its parents may let the point through
         // (as Unity's Graphic.Raycast: a dragged BaseTool lets hits through its child images too).
         internal static Graphic RaycastGraphic(Vector2 screenPoint)
         {
+            Camera cam = Camera.main;
+            Vector2 world = cam != null ? (Vector2)cam.ScreenToWorldPoint(screenPoint) : screenPoint;
             foreach (Graphic g in Object.FindObjectsOfType<Graphic>())
             {
-                if (g.isActiveAndEnabled && g.raycastTarget && g.ContainsScreenPoint(screenPoint) && PassesFilters(g, screenPoint))
+                if (g.isActiveAndEnabled && g.raycastTarget && g.ContainsWorldPoint(world) && PassesFilters(g, screenPoint))
                     return g;
             }
             return null;

@@ -137,14 +137,15 @@ namespace UnityEngine
 
         // ---- helpers ----
 
-        // Where the pointer is for a named object: a UI object's position is in screen pixels; a world
-        // object is mapped through Camera.main; otherwise the current mouse position.
+        // Where the pointer is for a named object: its position mapped through Camera.main (UI and
+        // sprites alike); with no main camera, a UI object's position is in screen pixels, and any
+        // other object gives the current mouse position.
         public static Vector2 ScreenPointOf(GameObject go)
         {
             if (go == null) throw new ArgumentNullException("go");
-            if (go.transform is RectTransform) return go.transform.position;
             Camera cam = Camera.main;
             if (cam != null) return cam.WorldToScreenPoint(go.transform.position);
+            if (go.transform is RectTransform) return go.transform.position;
             return Input.mousePosition;
         }
 

@@ -2,8 +2,9 @@
 // Toggle, ToggleGroup, Slider, ScrollRect) plus UnityEngine.CanvasGroup and ICanvasRaycastFilter:
 // the state the game's scripts read and write, and the click behaviour of Button and Toggle
 // (a group keeps one of its toggles on). Nothing is drawn.
-// UI objects live in screen pixels (a Screen Space Overlay canvas), so a graphic's screen rect is
-// its world position +- sizeDelta * lossyScale around its pivot.
+// UI objects sit in the world like sprites (a camera canvas): a screen point is mapped through
+// Camera.main and tested against a graphic's world rect, its world position +- rect size * lossyScale
+// around its pivot. A scene with no main camera keeps UI in screen pixels (an overlay canvas).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -37,8 +38,8 @@ namespace UnityEngine.UI
         // Sizes the RectTransform to the graphic's own pixel size, when it has one.
         public virtual void SetNativeSize() { }
 
-        // Screen rect: world position +- sizeDelta * lossyScale around the pivot (rotation ignored).
-        internal bool ContainsScreenPoint(Vector2 point)
+        // World rect: world position +- rect size * lossyScale around the pivot (rotation ignored).
+        internal bool ContainsWorldPoint(Vector2 point)
         {
             RectTransform rt = rectTransform;
             if (rt == null) return false;
