@@ -186,9 +186,6 @@ public class CollisionTriggerTool : BaseTool
         {
             hoverParticle.Stop();
         }
-        // m_OnToolEnd is invoked on every drag end, including the call from OnDisable with null
-        // arguments.
-        m_OnToolEnd.Invoke();
 
         if (IsShowToolTips)
         {

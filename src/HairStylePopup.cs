@@ -30,6 +30,7 @@ public class HairStylePopup : BasePopUp
 		int HairStyleIndex = int.Parse (name.Substring (name.Length - 1));
 		// Picking the style already shown simply closes the popup and skips the braid step.
 		if (HairStyleIndex == HairDecorationPageManager.Instance.pageViewController.currentHairStyleIndex && HairDecorationPageManager.Instance.pageViewController.isHairStyleShow) {
+			BlockLayer.Remove ();
 			Close ();
 			return;
 		}

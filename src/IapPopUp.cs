@@ -60,6 +60,8 @@ public class IapPopUp : BasePopUp
             // Kept at zero scale so the popup never shows while the ad runs or after the offline
             // alert.
             container.localScale = Vector3.zero;
+            // The open that follows OnStart then slides the container instead of scaling it to 1.
+            animType = AnimType.TopToCenter;
 
             if (!PluginManager.netAvailable)
             {

@@ -77,7 +77,8 @@ public class PrincessMakeUpPageViewController : MonoBehaviour
 
 			Transform holder = (BasePageManager.sharedData["CharacterLevel3"] as GameObject).transform;
 
-			Transform[] children = holder.GetComponentsInChildren<Transform>();
+			// The carried character was hidden when level 3 unloaded, so inactive objects are searched too.
+			Transform[] children = holder.GetComponentsInChildren<Transform>(true);
 
 			foreach (var t in children)
 			{
@@ -223,6 +224,7 @@ public class PrincessMakeUpPageViewController : MonoBehaviour
 				// Sprites reach the character only through RefreshEyeStyle when this popup closes.
 				BasePopUp.Show<MakeUpEyePopup>("MakeUpEyePopup", tool.transform);
 				tool.drager.BackPosition();
+				tool.SetDragEnable(true);
 			});
 		});
 	}

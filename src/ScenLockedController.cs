@@ -46,8 +46,13 @@ public class ScenLockedController : MonoBehaviour
         
         lockBtn.GetComponent<Button>().enabled = true;
 
-        // Subscribed only after the intro. Remove unsubscribes.
+        // Subscribed only after the intro. Remove and OnDestroy unsubscribe.
         Messenger.AddListener("event_unlock_level", Remove);
+    }
+
+    void OnDestroy()
+    {
+        Messenger.RemoveListener("event_unlock_level", Remove);
     }
 
     private void ShowVideoAlert()

@@ -91,20 +91,20 @@ public class ScreenCaptureRect : MonoBehaviour
         {
             return null;
         }
-        // Each target's root layer is stored at the same index as the target in _captureList and
-        // written back after the shot.
+        // Every object under the targets keeps its own layer, stored in hierarchy order before
+        // the move and written back after the shot.
         _captureListLayer.Clear();
+        var all = _captureList.SelectMany(t => t.GetComponentsInChildren<Transform>(true)).ToList();
+        all.ForEach(t => _captureListLayer.Add(t.gameObject.layer));
         for (int i = 0; i < _captureList.Count; i++)
         {
             var trans = _captureList[i];
-            _captureListLayer.Add(trans.gameObject.layer);
             setLayer(trans, LayerMask.NameToLayer("ScreenShot"));
         }
         Texture2D tex = Test();
-        for (int i = 0; i < _captureList.Count; i++)
+        for (int i = 0; i < all.Count; i++)
         {
-            var trans = _captureList[i];
-            setLayer(trans, _captureListLayer[i]);
+            all[i].gameObject.layer = _captureListLayer[i];
         }
         return tex;
     }

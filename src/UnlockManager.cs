@@ -69,12 +69,10 @@ public class UnlockManager
     public void ResetMapLevel()
     {
         PlayerPrefs.SetInt("UnlockMapLevel", 1);
-        // Writes the current level before it is reset in memory, so the stored CurrentLv keeps its
-        // old value until the next SaveCurrentlv.
+        currentLv = 1;
         PlayerPrefs.SetInt("CurrentLv", currentLv);
         PlayerPrefs.SetInt("allLevelFinished", 0);
         PlayerPrefs.Save();
-        currentLv = 1;
     }
 
     public bool GetUnlockFullVersion()

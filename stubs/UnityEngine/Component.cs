@@ -141,13 +141,13 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The object itself is always searched; a child (and what lies below it) only when it is active
-        /// itself or includeInactive is set.
+        /// Without includeInactive only objects active in the hierarchy are searched: nothing under an
+        /// inactive object, as in Unity.
         /// </summary>
         internal static List<Component> InChildren(GameObject go, Type t, bool includeInactive)
         {
             List<Component> found = new List<Component>();
-            Walk(go, t, includeInactive, found);
+            if (includeInactive || go.activeInHierarchy) Walk(go, t, includeInactive, found);
             return found;
         }
 

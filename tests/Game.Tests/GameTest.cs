@@ -8,6 +8,8 @@ public abstract class GameTest : IDisposable
     {
         StandIn.Reset();
         StandIn.SetScreen(1024, 768);
+        // The game reads its art folder once; a test may point it elsewhere (Prefabs.MarkArt).
+        FileUtil.streamingAssetPath = Application.streamingAssetsPath + "/";
     }
 
     public void Dispose()
