@@ -46,14 +46,6 @@ public class HomeTests : GameTest
         });
     }
 
-    public static bool Blocked() { return Object.FindObjectsOfType<BlockLayer>().Length > 0; }
-
-    public static bool Playing(string sound)
-    {
-        var am = GameObject.Find("AudioManager");
-        return am != null && am.GetComponentsInChildren<AudioSource>().Any(s => s.gameObject.name == sound && s.isPlaying);
-    }
-
     // Home loaded straight (as from Launch) with its intro played out.
     internal static void Open()
     {

@@ -106,7 +106,6 @@ public class Level1Tests : GameTest
         m.preLoadTextures = new[] { Prefabs.Asset("BackGround/lv1_1.png"), Prefabs.Asset("BackGround/lv1_2.png") };
     }
 
-    static bool Unblocked() { return Object.FindObjectsOfType<BlockLayer>().Length == 0; }
     string Shown(int k) { return Prefabs.Art(parts[k].sprite); }
     static string Pic(int k, int n) { return "Invitation/" + Kinds[k] + "/" + Kinds[k].ToLower() + n + ".png"; }
     static string[] Tips() { return Indicators.Instance.transform.Cast<Transform>().Select(t => t.name).ToArray(); }
@@ -114,7 +113,7 @@ public class Level1Tests : GameTest
     // Waits until the frame has slid in after the storyboard and nothing blocks the player.
     void WaitFrame()
     {
-        Assert.True(StandIn.RunUntil(() => Math.Abs(ui.firstBar.anchoredPosition.x - 85) < .01f && ui.firstBar.gameObject.activeSelf && Unblocked(), 20f));
+        Assert.True(StandIn.RunUntil(() => Math.Abs(ui.firstBar.anchoredPosition.x - 85) < .01f && ui.firstBar.gameObject.activeSelf && !Blocked(), 20f));
         StandIn.Run(1f);
     }
 
@@ -122,7 +121,7 @@ public class Level1Tests : GameTest
     void Dress(int k, int n)
     {
         LevelFrame.DragOnto(tools[k], parts[k]);
-        Assert.True(StandIn.RunUntil(Unblocked, 4f));
+        Assert.True(StandIn.RunUntil(() => !Blocked(), 4f));
         StandIn.Run(1f);
         Assert.Equal(Pic(k, 1), Shown(k));
         StandIn.Click(bars[k].GetChild(n - 1).gameObject);
@@ -146,7 +145,7 @@ public class Level1Tests : GameTest
         Assert.All(tools, t => Assert.Equal(0, ((RectTransform)t.transform).anchoredPosition.x, 2));
 
         LevelFrame.DragOnto(tools[0], parts[0]);
-        Assert.True(StandIn.RunUntil(Unblocked, 4f));
+        Assert.True(StandIn.RunUntil(() => !Blocked(), 4f));
         Assert.Equal(85, ui.secondBar.anchoredPosition.x, 2);
         Assert.Equal("Content", bars[0].parent.name);
         Assert.True(bars[0].GetChild(0).GetComponent<Toggle>().isOn);
@@ -169,7 +168,7 @@ public class Level1Tests : GameTest
             Assert.Equal(i == 1 ? 1 : 0, slot.Find("IconDone").localScale.x, 2);
         }
         StandIn.Click(pp.Find("container/btnClose").gameObject);
-        Assert.True(StandIn.RunUntil(() => pp == null && Unblocked(), 3f));
+        Assert.True(StandIn.RunUntil(() => pp == null && !Blocked(), 3f));
 
         StandIn.Click(ui.btnMap.gameObject);
         StandIn.Run(1.5f);

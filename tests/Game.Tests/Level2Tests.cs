@@ -67,7 +67,7 @@ public class Level2Tests : GameTest
         {
             gems[i] = Frame((i + 1) + "Gem", 0, sockets, view.OnGemHover);
             ((RectTransform)gems[i].transform).anchoredPosition = new Vector2(-200 + 100 * i, 0);
-            gems[i].GetComponent<Image>().sprite = Prefabs.GemSprite();
+            gems[i].GetComponent<Image>().sprite = Prefabs.BlankSprite(8);
         }
         ui.toolsBar = left;
         ui.firstBar.gameObject.SetActive(false);
@@ -95,7 +95,6 @@ public class Level2Tests : GameTest
     }
 
     static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(); }
-    static int Blocks() { return UnityEngine.Object.FindObjectsOfType<BlockLayer>().Length; }
     static int Now() { return (int)(DateTime.Now.Ticks * 1e-7f / 60f); }
 
     void Enter()
@@ -120,7 +119,7 @@ public class Level2Tests : GameTest
 
     void Settle(float max)
     {
-        StandIn.RunUntil(() => Find<StoryBoardPopup>() == null && Blocks() == 0, max);
+        StandIn.RunUntil(() => Find<StoryBoardPopup>() == null && !Blocked(), max);
         StandIn.Run(1f);
     }
 
@@ -146,7 +145,7 @@ public class Level2Tests : GameTest
             Assert.False(tool.isToolFinished);
             bool saw = seen == null;
             Hover(tool, t, calls);
-            Assert.True(StandIn.RunUntil(() => { saw = saw || (t != null && seen(t)); return t == null && Blocks() == 0; }, 3f));
+            Assert.True(StandIn.RunUntil(() => { saw = saw || (t != null && seen(t)); return t == null && !Blocked(); }, 3f));
             Assert.True(saw);
             StandIn.Run(0.5f);
         }

@@ -89,7 +89,7 @@ public class Level3Tests : GameTest
     static bool Any<T>() where T : Object => Object.FindObjectsOfType<T>().Length > 0;
     static T Find<T>() where T : Object => Object.FindObjectsOfType<T>().FirstOrDefault();
     static void Until(Func<bool> cond) => Assert.True(RunUntil(cond, 20));
-    static void Idle() { Until(() => !Any<BlockLayer>()); Run(1f); }
+    static void Idle() { Until(() => !Blocked()); Run(1f); }
 
     void Enter()
     {
@@ -125,7 +125,7 @@ public class Level3Tests : GameTest
     void Comb(int style, Action<int, SpriteRenderer> stage = null)
     {
         PickStyle(style);
-        Until(() => Find<HairKnitPopUp>()?.tool.gameObject.activeSelf == true && !Any<BlockLayer>());
+        Until(() => Find<HairKnitPopUp>()?.tool.gameObject.activeSelf == true && !Blocked());
         var knit = Find<HairKnitPopUp>();
         BeginDrag(knit.tool.gameObject, ScreenPointOf(knit.tool.gameObject));
         DragTo(ScreenPointOf(knit.hair.gameObject));
@@ -201,7 +201,7 @@ public class Level3Tests : GameTest
         PickStyle(2);
         Until(() => !Any<HairStylePopup>());
         Run(2f);
-        Assert.False(Any<HairKnitPopUp>() || Any<BlockLayer>());
+        Assert.False(Any<HairKnitPopUp>() || Blocked());
         Assert.Same(shown, V.hairStyle.sprite);
     }
 

@@ -71,7 +71,7 @@ public class Level4Tests : GameTest
         if (wait) Ready();
     }
 
-    void Ready() { Assert.True(StandIn.RunUntil(() => !Object.FindObjectOfType<BlockLayer>() && ui.btnProgress.anchoredPosition.x < -79.9f, 20)); }
+    void Ready() { Assert.True(StandIn.RunUntil(() => !Blocked() && ui.btnProgress.anchoredPosition.x < -79.9f, 20)); }
 
     static T Popup<T>() where T : BasePopUp
     {

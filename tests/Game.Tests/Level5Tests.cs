@@ -70,10 +70,9 @@ public class Level5Tests : GameTest
         StandIn.RegisterScene("MapScene", () => { });
         UnlockManager.instance.SaveMapSceneUnlocked("Level5");
         StandIn.LoadScene("Level5");
-        Assert.True(StandIn.RunUntil(() => Blocks() == 0 && ui.btnProgress.anchoredPosition.x < -79.99f, 20));
+        Assert.True(StandIn.RunUntil(() => !Blocked() && ui.btnProgress.anchoredPosition.x < -79.99f, 20));
     }
 
-    static int Blocks() => Object.FindObjectsOfType<BlockLayer>().Length;
 
     static void Grab(Component t) => StandIn.BeginDrag(t.gameObject, StandIn.ScreenPointOf(t.gameObject));
 
@@ -119,7 +118,7 @@ public class Level5Tests : GameTest
                 StandIn.Run(0.5f);
                 Assert.All(sides[i], s => Assert.Equal("PartyDecoration/" + pics[i] + "1.png", Prefabs.Art(s.sprite)));
                 Assert.True(bars[i].gameObject.activeSelf && bars[i].parent.name == "Content");
-                Assert.True(StandIn.RunUntil(() => Blocks() == 0, 5));
+                Assert.True(StandIn.RunUntil(() => !Blocked(), 5));
                 StandIn.Click(bars[i].GetChild(2).gameObject);
                 StandIn.Run(0.3f);
                 Assert.All(sides[i], s => Assert.Equal("PartyDecoration/" + pics[i] + "3.png", Prefabs.Art(s.sprite)));
@@ -202,7 +201,7 @@ public class Level5Tests : GameTest
         Load();
         foreach (var t in new[] { tools[0], tools[1], tools[2], tools[4] }) t.FinishTool();
         LevelFrame.DragOnto(tools[3], view.floor);
-        Assert.True(StandIn.RunUntil(() => Blocks() == 0, 5));
+        Assert.True(StandIn.RunUntil(() => !Blocked(), 5));
         StandIn.Click(ui.secondBar.Find("OkBtn").gameObject);
         Assert.True(StandIn.RunUntil(() => StandIn.SceneName == "MapScene", 12));
         var png = new Texture2D(2, 2);

@@ -97,10 +97,6 @@ public class Level6Tests : GameTest
         end.talkUIController = talk;
     }
 
-    static bool Playing(string name)
-    {
-        return AudioManager.Instance.GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying && s.name == name);
-    }
 
     static void Typing(string full, string shown)
     {

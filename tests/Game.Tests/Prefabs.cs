@@ -124,6 +124,11 @@ public static class Prefabs
         return sprite == null ? null : s_ArtWidths.FirstOrDefault(a => a.Value == sprite.texture.width).Key;
     }
 
+    public static Sprite BlankSprite(int size)
+    {
+        return Sprite.Create(new Texture2D(size, size), new Rect(0, 0, size, size), new Vector2(0.5f, 0.5f), 100);
+    }
+
     public static GameObject Particle(string name)
     {
         var go = new GameObject(name);
@@ -241,17 +246,12 @@ public static class Prefabs
     }
 
     // The prefabs only Level2 loads (shared/gaps/scenes.md §4.1 GemPopup).
-    public static Sprite GemSprite()
-    {
-        return Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
-    }
-
     public static void RegisterLevel2()
     {
         StandIn.RegisterPrefab("GemPopup", () =>
         {
             var p = PopupRoot<GemPopUp>("GemPopup");
-            p.gems = new[] { GemSprite(), GemSprite() };
+            p.gems = new[] { BlankSprite(8), BlankSprite(8) };
             p.hand = UI("hand", p.container, new Vector2(0, 120), new Vector2(60, 60)).transform;
             p.hand.gameObject.SetActive(false);
             p.bottomBigGem = GemCounter("bottomBigGem", p.container, -150, "5");

@@ -14,7 +14,6 @@ public class StoreTests : GameTest
     static PluginManager Sdk { get { return PluginManager.Instance; } }
     static string LastAlert { get { return Sdk.internalSDk.Alerts.LastOrDefault(); } }
 
-    static Sprite LockSprite() { return Sprite.Create(new Texture2D(40, 40), new Rect(0, 0, 40, 40), new Vector2(0.5f, 0.5f), 100); }
 
     // Level5 with a video-locked tool grouped with another, and an icon bar of two video-locked icons.
     static void LoadLevel(bool sceneUnlocked)
@@ -29,14 +28,14 @@ public class StoreTests : GameTest
             Tool = LevelFrame.Tool(ui, "1Curtain", 0, null, target);
             Mate = LevelFrame.Tool(ui, "2Column", 1, null, target);
             Tool.lockType = BaseTool.LockType.Video;
-            Tool.adUnlockSprite = LockSprite();
+            Tool.adUnlockSprite = Prefabs.BlankSprite(40);
             Tool.groupId = Mate.groupId = "g";
             ui.curtainIconsBar = LevelFrame.IconBar(canvas, "CurtainIconsBar", new[] { "Icon1", "Icon2" }, b => { });
             var icons = ui.curtainIconsBar.GetComponentsInChildren<ToolIconButton>(true);
             foreach (var i in icons)
             {
                 i.lockType = ToolIconButton.LockType.Video;
-                i.adUnlockSprite = LockSprite();
+                i.adUnlockSprite = Prefabs.BlankSprite(40);
                 i.id = "icon_" + i.name;
             }
             VideoIcon = icons[0];
@@ -87,11 +86,11 @@ public class StoreTests : GameTest
 
         StandIn.Press(iap.btnFullVersion.gameObject);
         Assert.Equal(new[] { UnlockManager.full_version }, Sdk.PurchaseRequests);
-        Assert.True(HomeTests.Blocked());
+        Assert.True(Blocked());
         StandIn.Run(0.45f);
-        Assert.True(HomeTests.Blocked());
+        Assert.True(Blocked());
         StandIn.Run(0.2f);
-        Assert.False(HomeTests.Blocked());
+        Assert.False(Blocked());
         Assert.False(UnlockManager.instance.GetUnlockFullVersion());
 
         PluginManager.netAvailable = false;
@@ -195,7 +194,7 @@ public class StoreTests : GameTest
     {
         LoadLevel(true);
         StandIn.Run(13f);
-        Assert.False(HomeTests.Blocked());
+        Assert.False(Blocked());
         Assert.NotNull(Tool.lockImg);
         Assert.False(Tool.drager.enabled || Mate.drager.enabled);
         var from = StandIn.ScreenPointOf(Mate.gameObject);
@@ -294,7 +293,7 @@ public class StoreTests : GameTest
         Assert.Equal("MapScene", StandIn.SceneName);
         Messenger.DispatchEvent("event_unlock_level");
         StandIn.Step();
-        Assert.False(HomeTests.Playing("UI/KeyUnlock"));
+        Assert.False(Playing("UI/KeyUnlock"));
     }
 
     [Fact]

@@ -82,13 +82,6 @@ public class StoryMapTests : GameTest
         MapPageManager.lvInCount = 0;
     }
 
-    static bool Playing(string path)
-    {
-        var am = GameObject.Find("AudioManager");
-        return am != null && am.GetComponentsInChildren<AudioSource>().Any(a => a.name == path && a.isPlaying);
-    }
-
-    static bool Blocked() { return Object.FindObjectsOfType<BlockLayer>().Length > 0; }
 
     static Transform Marker(int lv) { return view.roadLvs.GetChild(lv - 1); }
 

@@ -27,10 +27,6 @@ public class ToolTests : GameTest
         Step(2);
     }
 
-    static int Playing(string name)
-    {
-        return AudioManager.Instance.GetComponentsInChildren<AudioSource>().Count(s => s.isPlaying && s.name == name);
-    }
 
     static Vector2 Scr(Vector3 world) { return Camera.main.WorldToScreenPoint(world); }
 
@@ -43,7 +39,6 @@ public class ToolTests : GameTest
         return t;
     }
 
-    static Sprite Sprite() { return UnityEngine.Sprite.Create(new Texture2D(100, 100), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 100); }
 
     [Fact]
     public void ATapBouncesTheToolDragsFlipItVoiceTwiceAndHideHintsAndFinishingReportsOnce()
@@ -67,7 +62,7 @@ public class ToolTests : GameTest
         var icon = t.tool_default_Image.rectTransform;
         var drag = t.GetComponent<UGUIDrag>();
         Click(t.gameObject);
-        Assert.True(clicks == 1 && Playing("UI/shiny") == 1 && !drag.enabled && !t.enabled);
+        Assert.True(clicks == 1 && Sounds("UI/shiny") == 1 && !drag.enabled && !t.enabled);
         var ys = new List<float>();
         for (int i = 0; i < 12; i++)
         {
@@ -84,7 +79,7 @@ public class ToolTests : GameTest
         {
             Run(1.5f);
             BeginDrag(t.gameObject, home);
-            Assert.Equal(n < 3 ? 1 : 0, Playing("UI/magic"));
+            Assert.Equal(n < 3 ? 1 : 0, Sounds("UI/magic"));
             Assert.True(tip.activeSelf);
             Step();
             if (n < 3) EndDrag();
@@ -172,8 +167,8 @@ public class ToolTests : GameTest
             AddPersistentListener(st.onStayCollisionEvt, () => fires++);
             AddPersistentListener(st.onToolEnd, () => ends++);
         });
-        Func<bool> looping = () => st.isToolInPlace && Playing("UI/ticking") == 1 && skel.activeSelf && ps.isPlaying;
-        Func<bool> stopped = () => !st.isToolInPlace && Playing("UI/ticking") == 0 && !skel.activeSelf && !ps.isPlaying;
+        Func<bool> looping = () => st.isToolInPlace && Sounds("UI/ticking") == 1 && skel.activeSelf && ps.isPlaying;
+        Func<bool> stopped = () => !st.isToolInPlace && Sounds("UI/ticking") == 0 && !skel.activeSelf && !ps.isPlaying;
         BeginDrag(st.gameObject, ScreenPointOf(st.gameObject));
         DragTo(Scr(t1.transform.position));
         Step();
@@ -214,11 +209,11 @@ public class ToolTests : GameTest
             zone.size = new Vector2(4, 2);
             var go = Prefabs.W("Sponge", null, Vector3.zero);
             sr = go.AddComponent<SpriteRenderer>();
-            sr.sprite = old = Sprite();
+            sr.sprite = old = Prefabs.BlankSprite(100);
             go.AddComponent<BoxCollider2D>();
             go.AddComponent<SpriteDrag>();
             sdt = go.AddComponent<SpriteDragTool>();
-            sdt.usedSprite = Sprite();
+            sdt.usedSprite = Prefabs.BlankSprite(100);
             sdt.dragZone = zone;
             AddPersistentListener(sdt.onDragMove, () => moves++);
         });
@@ -262,7 +257,7 @@ public class ToolTests : GameTest
         {
             Run(1.1f);
             Click(btn[d]);
-            Assert.Equal(1, Playing("UI/button_common"));
+            Assert.Equal(1, Sounds("UI/button_common"));
             Run(wait);
         };
         press(Dir.LeftBtn, 0.5f);
@@ -290,7 +285,7 @@ public class ToolTests : GameTest
             tg.gameObject.AddComponent<Toggle>().interactable = false;
         });
         Click(a.gameObject);
-        Assert.True(clicks == 1 && Playing("UI/button_common") == 1);
+        Assert.True(clicks == 1 && Sounds("UI/button_common") == 1);
         var xs = new List<float>();
         for (int i = 0; i < 13; i++)
         {
@@ -304,7 +299,7 @@ public class ToolTests : GameTest
         Click(b.gameObject);
         Click(tg.gameObject);
         Step(3);
-        Assert.True(clicks == 1 && Playing("UI/button_common") == 0);
+        Assert.True(clicks == 1 && Sounds("UI/button_common") == 0);
         Assert.True(b.transform.localScale == Vector3.one && tg.transform.localScale == Vector3.one);
     }
 
