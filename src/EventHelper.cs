@@ -54,6 +54,10 @@ public class EventHelper
             else
                 sendScreenEvent(ScreenName_Map, !PluginManager.Instance.IsAdRemovedByIAP);
         }
+        else if (_sceneName.Equals(MyScenesConfigs.EndingScene))
+        {
+            sendScreenEvent(ScreenName_EndingStory);
+        }
         else
         {
             // The level's index in LevelScenes picks its screen name. Scenes that match nothing

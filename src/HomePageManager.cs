@@ -42,6 +42,7 @@ public class HomePageManager : GamePageManager
         BlockLayer.Show("BlockLayer2");
         StartCoroutine(ShowAnim());
         if (m_isFirstShow) EventHelper.sendEventByScene("HomeScene");
+        m_isFirstShow = false;
     }
 
     private IEnumerator ShowAnim()

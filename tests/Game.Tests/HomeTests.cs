@@ -13,6 +13,7 @@ public class HomeTests : GameTest
     internal static void Register()
     {
         typeof(BlockLayer).GetField("blocks", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Collections.Generic.List<BlockLayer>());
+        typeof(HomePageManager).GetField("m_isFirstShow", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
         PopUpManager.Instance.removeAll();
         UnlockManager.currentLv = 1;
         Prefabs.RegisterCommon();
@@ -236,9 +237,9 @@ public class HomeTests : GameTest
     {
         Register();
         var sent = ModuleManager.Instance.EnteredModules;
-        foreach (var s in new[] { "HomeScene", "StoryScene", "Level1", "Level2", "Level3", "Level4", "Level5", "Level6", "Level7", "Nowhere" })
+        foreach (var s in new[] { "HomeScene", "StoryScene", "EndingStoryScene", "Level1", "Level2", "Level3", "Level4", "Level5", "Level6", "Level7", "Nowhere" })
             EventHelper.sendEventByScene(s);
-        Assert.Equal(new[] { ("comb1.0_home", true), ("comb1.0_story", false) }.Concat(EventHelper.LevelScreenNames.Select(n => (n, false))), sent);
+        Assert.Equal(new[] { ("comb1.0_home", true), ("comb1.0_story", false), ("comb1.0_story", false) }.Concat(EventHelper.LevelScreenNames.Select(n => (n, false))), sent);
 
         sent.Clear();
         PluginManager.Instance.IsAdRemovedByIAP = true;
@@ -256,8 +257,12 @@ public class HomeTests : GameTest
 
         Loading.current.Remove();
         sent.Clear();
+        // The launch shows Home without Loading; later arrivals through Loading report once.
         StandIn.LoadScene("HomeScene");
         StandIn.Run(0.5f);
-        Assert.Equal(new[] { ("comb1.0_home", true) }, sent);
+        StandIn.LoadScene("MapScene");
+        Loading.Create("HomeScene");
+        StandIn.Run(0.5f);
+        Assert.Equal(new[] { ("comb1.0_home", true), ("comb1.0_home", true) }, sent);
     }
 }
