@@ -77,9 +77,13 @@ public class IapPopUp : BasePopUp
                 {
                     if (flag)
                     {
-                        // Only a reported success unlocks; a false flag leaves the popup alive at
-                        // zero scale.
+                        // Only a reported success unlocks; a false flag closes the popup, mask and
+                        // all, with nothing unlocked.
                         OnUnlocked();
+                    }
+                    else
+                    {
+                        Close();
                     }
                 });
                 return;

@@ -248,15 +248,16 @@ public class StoreTests : GameTest
         PluginManager.netAvailable = true;
         StandIn.Click(DecoraIcon.gameObject);
         StandIn.Run(3f);
-        var hidden = UnityEngine.Object.FindObjectOfType<IapPopUp>();
+        // No ad ready: the popup closes, mask and all, and nothing covers the scene.
+        StandIn.MousePosition = new Vector3(512, 384);
         Assert.Equal(1, Sdk.InterstitialRewardAdRequests);
-        Assert.Equal(0f, hidden.container.localScale.x);
+        Assert.False(UnityEngine.Object.FindObjectOfType<IapPopUp>() || Blocked() || UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject());
         Assert.NotNull(DecoraIcon.transform.Find("lockImg"));
 
         Sdk.RewardReady = true;
         StandIn.Click(DecoraIcon.gameObject);
         StandIn.Run(1.5f);
-        var ad = UnityEngine.Object.FindObjectsOfType<IapPopUp>().Single(p => p != hidden);
+        var ad = UnityEngine.Object.FindObjectOfType<IapPopUp>();
         Assert.Equal(0f, ad.container.localScale.x);
         Sdk.ReportReward();
         Assert.True(StandIn.RunUntil(() => !ad, 2f));
