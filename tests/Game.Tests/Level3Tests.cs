@@ -38,16 +38,16 @@ public class Level3Tests : GameTest
         V.bg = Prefabs.W("bg", view.transform, Vector3.zero).AddComponent<SpriteRenderer>();
         V.skeletonAnimation = Prefabs.W("body", ch, Vector3.zero).AddComponent<SkeletonAnimation>();
         foreach (var s in new[] { "h0", "h1", "h2", "h3" }) V.skeletonAnimation.AddSlot(s);
-        V.hairBack = R("hairBack");
+        V.hairBack = R("HairBack");
         V.hairFront = R("hairFront");
         V.untidyHairLeft = R("untidyHairLeft");
         V.untidyHairRight = R("untidyHairRight");
-        V.hairStyle = R("hairStyle");
+        V.hairStyle = R("HairStyleLayer");
         V.hairStyle.gameObject.layer = LayerMask.NameToLayer("UI");
         V.hairStyle.gameObject.AddComponent<PolygonCollider2D>();
         V.fringe = R("fringe");
         V.highlight = R("highlight");
-        V.hairAccessoryContainer = Prefabs.W("hairAccessoryContainer", ch, new Vector3(0, 2.5f)).transform;
+        V.hairAccessoryContainer = Prefabs.W("HairAccessory", ch, new Vector3(0, 2.5f)).transform;
         V.hand = Prefabs.W("hand", ch, Vector3.zero).transform;
         V.hand.gameObject.SetActive(false);
         V.downHighlightReplaceParticle = P("down");
@@ -260,12 +260,9 @@ public class Level3Tests : GameTest
         Assert.True(kept == null && acc.childCount == 19);
     }
 
-    [Fact]
-    public void FinishingAllToolsKeepsTheStyledCharacterAndOpensTheMapWithLevel4()
+    // Plays every tool with style 4 and two accessories, the first moved off the centre, to the map.
+    internal Transform PlayToTheMap()
     {
-        var earlier = new GameObject("character");
-        Object.DontDestroyOnLoad(earlier);
-        BasePageManager.sharedData["CharacterLevel3"] = earlier;
         Enter();
         Hanami();
         Comb(4);
@@ -274,14 +271,27 @@ public class Level3Tests : GameTest
         Bar(UI.fringeTool);
         Ok();
         Bar(UI.hairBowTool);
+        Vector3 centre = V.hairStyle.transform.position;
+        MouseDrag(centre, centre + new Vector3(0.2f, -0.3f));
+        Click(UI.hairBowIconsBar.GetChild(1).gameObject);
         Click(UI.secondBar.Find("OkBtn").gameObject);
         var character = V.character;
         Until(() => StandIn.SceneName == "MapScene");
         Step(2);
+        return character;
+    }
+
+    [Fact]
+    public void FinishingAllToolsKeepsTheStyledCharacterAndOpensTheMapWithLevel4()
+    {
+        var earlier = new GameObject("character");
+        Object.DontDestroyOnLoad(earlier);
+        BasePageManager.sharedData["CharacterLevel3"] = earlier;
+        var character = PlayToTheMap();
 
         Assert.True(earlier == null && character != null && character.parent == null);
         Assert.Same(character.gameObject, BasePageManager.sharedData["CharacterLevel3"]);
-        Assert.False(character.gameObject.activeSelf || V.hairAccessoryContainer.childCount == 0);
+        Assert.False(character.gameObject.activeSelf || V.hairAccessoryContainer.childCount != 2);
         Assert.True(Shows(V.hairStyle, "hair/hair4") && Shows(V.highlight, "Highlight/hair4_highlight1"));
         Assert.Equal(4, UnlockManager.instance.GetUnlockMapLevel());
     }

@@ -56,12 +56,17 @@ public class Level4Tests : GameTest
         m.preLoadTextures = new[] { Prefabs.Asset("BackGround/lv3.png") };
     }
 
-    // Loads the level (unlocked today); waits for the bars after the storyboard.
+    // Loads the level (unlocked today) without a kept Level 3 character; waits for the bars after the storyboard.
     void Play(bool wait = true)
     {
         Prefabs.MarkArt("PrincessMakeUp");
         BasePageManager.sharedData.Remove("UnlockedMap");
         BasePageManager.sharedData.Remove("CharacterLevel3");
+        Load(wait);
+    }
+
+    void Load(bool wait)
+    {
         Prefabs.RegisterCommon();
         Prefabs.RegisterLevel4();
         StandIn.RegisterScene("Level4", Build);
@@ -92,30 +97,6 @@ public class Level4Tests : GameTest
 
     static string Active(Transform t) { return string.Join(" ", t.Cast<Transform>().Where(s => s.gameObject.activeSelf).Select(s => s.name)); }
 
-    // Level 3's character as that level leaves it.
-    static GameObject KeptCharacter()
-    {
-        var k = Prefabs.W("Character", null, Vector3.zero);
-        var hair = Prefabs.W("HairStyleLayer", k.transform, new Vector3(0, 3, 0));
-        hair.layer = LayerMask.NameToLayer("UI");
-        hair.transform.localScale = Vector3.one * 1.2f;
-        hair.AddComponent<SpriteRenderer>().sprite = Sprite.Create(new Texture2D(300, 200), new Rect(0, 0, 300, 200), Vector2.one * 0.5f, 100);
-        hair.AddComponent<PolygonCollider2D>();
-        Prefabs.W("HairBack", k.transform, Vector3.zero).SetActive(false);
-        var acc = Prefabs.W("HairAccessory", k.transform, new Vector3(0, 3, 0)).transform;
-        for (int i = 0; i < 2; i++)
-        {
-            var a = Prefabs.W("bow" + i, acc, new Vector3(i * 0.6f - 0.3f, 0.2f, 0));
-            a.layer = LayerMask.NameToLayer("SpriteDragLayer");
-            a.AddComponent<SpriteRenderer>();
-            a.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
-            a.AddComponent<SpriteDrag>();
-        }
-        Object.DontDestroyOnLoad(k);
-        k.SetActive(false);
-        return k;
-    }
-
     static void MouseDrag(Transform t, Vector3 to)
     {
         for (int i = 0; i < 3; i++)
@@ -134,12 +115,13 @@ public class Level4Tests : GameTest
         Assert.Null(chr.Find("HairStyleLayer").GetComponent<SpriteRenderer>().sprite);
         Assert.Equal("skirt clothes loin belt h0 h1 h2 h3", Active(chr.Find("princessLevel4/slots")));
 
-        BasePageManager.sharedData["CharacterLevel3"] = KeptCharacter();
-        StandIn.LoadScene("Level4");
+        // Level 3 played to its end keeps its character; Level 4 then loads after the map.
+        new Level3Tests().PlayToTheMap();
+        Load(false);
         var back = chr.Find("HairBack");
         Ready();
         var hair = chr.Find("HairStyleLayer");
-        Assert.Equal(300, hair.GetComponent<SpriteRenderer>().sprite.texture.width);
+        Assert.Equal("HairDecoration/hair/hair4.png", Prefabs.Art(hair.GetComponent<SpriteRenderer>().sprite));
         Assert.Equal(new Vector3(0, 2.6f, 0), hair.localPosition);
         Assert.Equal(Vector3.one, hair.localScale);
         Assert.True(back != null);
