@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using DG.Tweening;
 using UnityEngine.UI;
 
@@ -171,8 +172,7 @@ public class BasePopUp : SoundView
                         break;
                     }
                 // A sprite sheet stores every sprite under "path/spriteName" and its shared
-                // texture under the path itself; an empty folder makes ss[0] throw and the load is
-                // never counted.
+                // texture under the path itself; an empty folder caches nothing.
                 case BasePageManager.AssetType.Sprites:
                     {
                         if (!loadedTexture2D.ContainsKey(asset.path))
@@ -182,7 +182,8 @@ public class BasePopUp : SoundView
                             {
                                 loadedSprite[asset.path + "/" + ss[i].name] = ss[i];
                             }
-                            loadedTexture2D[asset.path] = ss[0].texture;
+                            if (ss.Length > 0)
+                                loadedTexture2D[asset.path] = ss[0].texture;
                         }
                         break;
                     }
@@ -542,10 +543,19 @@ public class BasePopUp : SoundView
     /// <summary>
     /// Only sprites covering their whole texture are destroyed here, since those were made by
     /// Sprite.Create; sheet sprites go away when their shared texture in loadedTexture2D is
-    /// destroyed.
+    /// destroyed. Assets from Resources belong to the project and are only dropped from the caches.
     /// </summary>
     protected virtual void OnDestroy()
     {
+        foreach (var asset in preLoadTextures ?? new BasePageManager.Asset[0])
+        {
+            if (asset.folder == BasePageManager.AssetPath.Resources)
+            {
+                loadedTexture2D.Remove(asset.path);
+                loadedSprite.Keys.Where(k => k == asset.path || k.StartsWith(asset.path + "/")).ToList().ForEach(k => loadedSprite.Remove(k));
+            }
+        }
+
         foreach (var app in loadedSprite.Values)
         {
             if (app != null)

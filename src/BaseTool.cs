@@ -767,11 +767,11 @@ public class BaseTool : MonoBehaviour, IPointerClickHandler, IDragHandler, IEndD
         // The bounce uses the cached start position, not the current one, so repeated taps never
         // drift upward.
         float y = m_cacheDefaultPos.y;
-        seq.Append(tool_default_Image.rectTransform.DOLocalMoveY(y + jumpHeight, 0.1f));
-        seq.Append(tool_default_Image.rectTransform.DOLocalMoveY(y, 0.1f));
+        seq.Append(tool_default_Image.rectTransform.DOAnchorPosY(y + jumpHeight, 0.1f));
+        seq.Append(tool_default_Image.rectTransform.DOAnchorPosY(y, 0.1f));
         // Second hop at half height, for example 12.5 when jumpHeight is 25.
-        seq.Append(tool_default_Image.rectTransform.DOLocalMoveY(y + jumpHeight / 2f, 0.1f));
-        seq.Append(tool_default_Image.rectTransform.DOLocalMoveY(y, 0.1f));
+        seq.Append(tool_default_Image.rectTransform.DOAnchorPosY(y + jumpHeight / 2f, 0.1f));
+        seq.Append(tool_default_Image.rectTransform.DOAnchorPosY(y, 0.1f));
         seq.OnComplete(() =>
         {
             if (m_drag)

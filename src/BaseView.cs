@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -98,9 +99,9 @@ public class BaseView : MonoBehaviour
 						for (int i = 0; i < sprites.Length; i++)
 							loadedSprite[asset.path + "/" + sprites[i].name] = sprites[i];
 						// The sheet's texture is cached under the folder path itself, which is
-						// what the ContainsKey check above tests. An empty folder leaves sprites
-						// empty, and indexing [0] throws.
-						loadedTexture2D[asset.path] = sprites[0].texture;
+						// what the ContainsKey check above tests. An empty folder caches nothing.
+						if (sprites.Length > 0)
+							loadedTexture2D[asset.path] = sprites[0].texture;
 					}
 					break;
 			}
@@ -136,6 +137,7 @@ public class BaseView : MonoBehaviour
 					{
 						case BasePageManager.AssetType.Texture2D:
 						case BasePageManager.AssetType.Sprite:
+						case BasePageManager.AssetType.UISprite:
 							Texture2D texture = null;
 							if (asset.readable)
 								texture = www.texture;
@@ -146,9 +148,7 @@ public class BaseView : MonoBehaviour
 
 							loadedTexture2D[asset.path] = texture;
 
-							// This branch sits under the Texture2D and Sprite cases, so the
-							// UISprite test here never matches and no Sprite is created on this
-							// path.
+							// Only a UISprite also gets a Sprite over the whole texture.
 							if (asset.type == BasePageManager.AssetType.UISprite)       //创建 Sprite
 							{
 								var sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), asset.pivot, 100, 0, asset.meshType);
@@ -194,6 +194,17 @@ public class BaseView : MonoBehaviour
 	/// </summary>
 	protected virtual void OnDestroy()
 	{
+		// Assets from Resources belong to the project and may be shown elsewhere: they are
+		// dropped from the caches, not destroyed.
+		foreach (var asset in preLoadTextures ?? new BasePageManager.Asset[0])
+		{
+			if (asset.folder == BasePageManager.AssetPath.Resources)
+			{
+				loadedTexture2D.Remove(asset.path);
+				loadedSprite.Keys.Where(k => k == asset.path || k.StartsWith(asset.path + "/")).ToList().ForEach(k => loadedSprite.Remove(k));
+			}
+		}
+
 		// Sprites covering their whole texture were made with Sprite.Create and are destroyed
 		// here. Sub-rect sprites belong to a sheet and are left alone.
 		foreach (var texture in loadedSprite.Values)
@@ -205,7 +216,7 @@ public class BaseView : MonoBehaviour
 				DestroyImmediate(texture);
 		}
 
-		// Textures are destroyed as well, including sheet textures that came from Resources.
+		// The textures this view loaded are destroyed as well.
 		foreach (var texture in loadedTexture2D.Values)
 		{
 			if (texture != null)

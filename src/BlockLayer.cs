@@ -11,6 +11,12 @@ public class BlockLayer : MonoBehaviour {
         blocks.Add(this);
     }
 
+    // A layer destroyed some other way (a scene change) leaves the stack too.
+    void OnDestroy()
+    {
+        blocks.Remove(this);
+    }
+
     static List<BlockLayer> blocks = new List<BlockLayer>();
     public static void Show(string name = "BlockLayer2")
     {

@@ -214,6 +214,12 @@ public class CollisionTriggerTool : BaseTool
     private void OnDisable()
     {
         OnDragToolEnd(null, null);
+        // ClearHoverSound stops with this object, so the hover sound is cut and its id freed here.
+        if (!m_hoverSoundId.Equals(string.Empty))
+        {
+            AudioManager.Instance.StopMusicByGUID(m_hoverSoundId);
+            m_hoverSoundId = string.Empty;
+        }
     }
 
     public override void InitStatus()

@@ -45,6 +45,8 @@ public class GemPopUp : BasePopUp {
             m_bottomGem = bottomSmallGem;
         }
 
+        // This gem's counter, kept for its completion even if another gem is tapped meanwhile.
+        Transform bottomGem = m_bottomGem;
         Sequence seq = DOTween.Sequence();
         AudioManager.Instance.PlaySoundEffect("UI/shiny", 1f, 0.5f);
         ParticleSystem particle = ParticleManager.ParticlePlay("StepParticle", transform, gem.transform.position);
@@ -70,7 +72,7 @@ public class GemPopUp : BasePopUp {
             // on screen.
             gem.GetComponent<Image>().SetNativeSize();
             Destroy(gem.gameObject);
-            ParticleManager.ParticlePlay("SelectParticle", m_bottomGem, m_bottomGem.position);
+            ParticleManager.ParticlePlay("SelectParticle", bottomGem, bottomGem.position);
             // This is checked inside the completion callback, so closing waits for the last gem's
             // animation.
             if (m_bigGem == 5 && m_smallGem == 4) {

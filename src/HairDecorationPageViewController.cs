@@ -311,10 +311,10 @@ public class HairDecorationPageViewController :PageViewController
 			drager.OnDragAction += (SpriteDrag obj) => {
 				Collider2D[] hit = Physics2D.OverlapPointAll (obj.transform.position, (1 << LayerMask.NameToLayer ("UI")));
 				if (hit == null || hit.Length == 0) {
-					// Away from the hair, the scale wobbles by sin(frameCount) * 0.1 each frame to
+					// Away from the hair, the scale wobbles around 0.9 by sin(frameCount) * 0.1 to
 					// show it will be dropped.
 					float scale = Mathf.Sin ((float)Time.frameCount) * 0.1f;
-					drager.transform.localScale += new Vector3 (scale, scale, 1f);
+					drager.transform.localScale = new Vector3 (0.9f + scale, 0.9f + scale, 1f);
 				} else {
 					obj.transform.localScale = Vector3.one * 0.9f;
 				}

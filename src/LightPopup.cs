@@ -267,6 +267,7 @@ public class LightPopup : BasePopUp
     public void OnEndTool(CollisionTriggerTool tool)
     {
         m_checkEnable = false;
+        m_lightEnable = false;
         m_targetPoint = null;
         if (firePartcle.isPlaying)
         {

@@ -54,6 +54,11 @@ public class ScreenCaptureRect : MonoBehaviour
     /// </summary>
     private bool scaleOnce = false;
 
+    /// <summary>
+    /// The texture and sprites of the last shot, destroyed when the next one replaces them.
+    /// </summary>
+    private List<Object> m_lastShot = new List<Object>();
+
 
     /// <summary>
     /// Opaque pixel count of the first capture taken under each key, used as that key's 100%
@@ -99,7 +104,7 @@ public class ScreenCaptureRect : MonoBehaviour
         for (int i = 0; i < _captureList.Count; i++)
         {
             var trans = _captureList[i];
-            setLayer(trans, LayerMask.NameToLayer("ScreenShot"));
+            setLayer(trans, LayerMask.NameToLayer(screenShotLayer));
         }
         Texture2D tex = Test();
         for (int i = 0; i < all.Count; i++)
@@ -201,6 +206,10 @@ public class ScreenCaptureRect : MonoBehaviour
         }
 
 		Texture2D screenshotImage = CaptureCamera(renderCamera, rect);
+        // Every output takes the new shot below, so the previous shot and its sprites go.
+        m_lastShot.ForEach(o => DestroyImmediate(o));
+        m_lastShot.Clear();
+        m_lastShot.Add(screenshotImage);
 
         if (isSaveToFile)
         {
@@ -214,11 +223,13 @@ public class ScreenCaptureRect : MonoBehaviour
             Sprite toSprite = Sprite.Create(screenshotImage,
                   new Rect(0, 0, screenshotImage.width, screenshotImage.height),
                   Vector2.one * 0.5f, 100, 0, SpriteMeshType.FullRect);
+            m_lastShot.Add(toSprite);
+            foreach (var opSprite in outPutSprites)
+                opSprite.sprite = toSprite;
             if (!scaleOnce)
             {
                 foreach(var opSprite in outPutSprites)
                 {
-                    opSprite.sprite = toSprite;
                     Vector3 ls = opSprite.transform.localScale;
                     // The factor is GetScreenWidth()*100/Screen.width; for example, 10.24 and 2048
                     // give 0.5.
@@ -235,6 +246,7 @@ public class ScreenCaptureRect : MonoBehaviour
             Sprite toSprite = Sprite.Create(screenshotImage,
                 new Rect(0, 0, screenshotImage.width, screenshotImage.height),
                 Vector2.one * 0.5f, 100, 0, SpriteMeshType.FullRect);
+            m_lastShot.Add(toSprite);
             outPutSprite.sprite = toSprite;
             if (!scaleOnce)
             {          
@@ -250,11 +262,13 @@ public class ScreenCaptureRect : MonoBehaviour
             Sprite toSprite = Sprite.Create(screenshotImage,
                  new Rect(0, 0, screenshotImage.width, screenshotImage.height),
                  Vector2.one * 0.5f, 100, 0, SpriteMeshType.FullRect);
+            m_lastShot.Add(toSprite);
+            foreach (var opSprite in uSprites)
+                opSprite.sprite = toSprite;
             if (!scaleOnce)
             {
                 foreach (var opSprite in uSprites)
                 {
-                    opSprite.sprite = toSprite;
                     Vector3 ls = opSprite.transform.localScale;
                     ls.x *= (Native2dScreenUtil.GetScreenWidth() * 100) / (float)Screen.width;
                     ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / (float)Screen.height;
@@ -268,6 +282,7 @@ public class ScreenCaptureRect : MonoBehaviour
             Sprite toSprite = Sprite.Create(screenshotImage,
                  new Rect(0, 0, screenshotImage.width, screenshotImage.height),
                  Vector2.one * 0.5f, 100, 0, SpriteMeshType.FullRect);
+            m_lastShot.Add(toSprite);
             uSprite.sprite = toSprite;
             if (!scaleOnce)
             {
@@ -280,12 +295,12 @@ public class ScreenCaptureRect : MonoBehaviour
 
         if (outPutPainters != null)
         {
+            foreach (var opPainter in outPutPainters)
+                opPainter.sourceTexture = screenshotImage;
             if (!scaleOnce)
             {
                 foreach (var opPainter in outPutPainters)
                 {
-                    opPainter.sourceTexture = screenshotImage;
-
                     Vector3 ls = opPainter.transform.localScale;
                     ls.x *= (Native2dScreenUtil.GetScreenWidth() * 100) / (float)Screen.width;
                     ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / (float)Screen.height;

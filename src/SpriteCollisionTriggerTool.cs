@@ -146,6 +146,9 @@ public class SpriteCollisionTriggerTool : MonoBehaviour {
 					break;
 				}
 			}
+			// A once-only hover is sent for the first match alone.
+			if (sendHoverOnce && m_isSendedHover)
+				break;
 		}
 	}
 

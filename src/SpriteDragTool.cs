@@ -150,5 +150,11 @@ public class SpriteDragTool : MonoBehaviour
     void OnDisable()
     {
         OnEndDragAction(null);
+        // ClearHoverSound stops with this object, so the looping hover sound is cut here.
+        if (!m_hoverSoundId.Equals(string.Empty))
+        {
+            AudioManager.Instance.StopMusicByGUID(m_hoverSoundId);
+            m_hoverSoundId = string.Empty;
+        }
     }
 }

@@ -32,9 +32,9 @@ public class SpriteLoader : UnityEngine.Object
         SpriteRenderer sr = gameObject.GetComponent<SpriteRenderer>();
         if (sr == null)
         {
-            // When the SpriteRenderer is missing, this only waits one frame and then continues, so
-            // sr is used while null.
+            // Without a SpriteRenderer there is nothing to load into: wait one frame and stop.
             yield return 0;
+            yield break;
         }
         if (type == ResourceType.Resources)
         {
@@ -99,10 +99,9 @@ public class SpriteLoader : UnityEngine.Object
         {
             var www = new WWW(FileUtil.streamingAssetPath + url);
             yield return www;
-            if (www.isDone)
+            // A failed request keeps the old sprite; the callback still runs.
+            if (www.isDone && string.IsNullOrEmpty(www.error))
             {
-                // The old sprite is released even if the new request failed, and the callback
-                // still runs.
                 if (image.sprite && image.sprite.packed == false && image.sprite.texture)
                 {
                     DestroyImmediate(image.sprite.texture, false);

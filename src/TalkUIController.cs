@@ -80,7 +80,9 @@ public class TalkUIController : SoundView
         nextBtn.DOScale(Vector3.one, 0.5f).SetEase(Ease.OutBack).OnComplete(() =>
         {
             nextBtn.DOScale(Vector3.one * 1.2f, 1.0f).SetLoops(-1, LoopType.Yoyo);
-            // The click listener is added only after the pop-in, so taps during it do nothing.
+            // The click listener is added only after the pop-in, so taps during it do nothing;
+            // the one from an earlier dialog is dropped first.
+            nextBtn.GetComponent<UITouchScale>().onTouchClick.RemoveListener(OnClickNext);
             nextBtn.GetComponent<UITouchScale>().onTouchClick.AddListener(OnClickNext);
         });
     }

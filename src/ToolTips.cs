@@ -8,6 +8,8 @@ using UnityEngine.UI;
 /// </summary>
 public class ToolTips : MonoBehaviour
 {
+    private Sequence m_sequence;
+
     // Start is called before the first frame update
     void Start()
     {
@@ -140,15 +142,16 @@ public class ToolTips : MonoBehaviour
             rotationTar = new Vector3(0, 0, 315);
             tarPos = new Vector3(pos.x + offsetGap, pos.y + offsetGap, pos.z);
         }
-        // Rotate adds to the current rotation instead of setting it. A second call on the same
-        // object therefore stacks angles, for example 90 then 45 leaves it at 135.
-        transform.Rotate(rotationTar);
+        // The facing replaces the current rotation; FACE_DEFAULT keeps it.
+        transform.eulerAngles = rotationTar;
 
-        Sequence sequence = DOTween.Sequence();
+        // A repeated call replaces the running bob instead of fighting it.
+        if (m_sequence != null)
+            m_sequence.Kill();
+        Sequence sequence = m_sequence = DOTween.Sequence();
         sequence.Append(transform.DOMove(tarPos, during));
         sequence.Append(transform.DOMove(pos, during));
-        // 10000 round trips of 0.5 s each run for about 83 minutes. Nothing kills the sequence
-        // here, so a repeated call starts a second tween on the same transform.
+        // 10000 round trips of 0.5 s each run for about 83 minutes.
         sequence.Play().SetLoops(10000);
     }
 }

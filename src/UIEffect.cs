@@ -325,9 +325,8 @@ public class UIEffect : Effect
             if (disAppearAffterEffect)
             {
                 effectTarget.gameObject.SetActive(false);
-                // Destroys the parent, not the target, so the target must have a parent when
-                // disAppearAffterEffect is set.
-                Destroy(effectTarget.parent.gameObject);
+                // Destroys the parent, not the target; a target at the root goes itself.
+                Destroy(effectTarget.parent ? effectTarget.parent.gameObject : effectTarget.gameObject);
             }
         });
     }

@@ -157,6 +157,7 @@ public class Level1Tests : GameTest
         Assert.False(ui.secondBar.gameObject.activeSelf);
 
         WaitFrame();
+        ui.toolNameDic[tools[4]] = "0Seal";
         StandIn.Click(ui.btnProgress.gameObject);
         StandIn.Run(3f);
         var pp = Object.FindObjectOfType<ProgressPopup>().transform;
@@ -164,7 +165,8 @@ public class Level1Tests : GameTest
         {
             var slot = pp.Find("Content/Tool" + i);
             Assert.Equal(i <= 5, slot.gameObject.activeSelf);
-            if (i <= 5) Assert.NotNull(slot.Find("IconTool").GetComponent<Image>().sprite);
+            // Tool 5's icon (tool0.png) is missing: its slot stays empty.
+            if (i <= 5) Assert.Equal(i < 5, slot.Find("IconTool").GetComponent<Image>().sprite != null);
             Assert.Equal(i == 1 ? 1 : 0, slot.Find("IconDone").localScale.x, 2);
         }
         StandIn.Click(pp.Find("container/btnClose").gameObject);
@@ -226,6 +228,11 @@ public class Level1Tests : GameTest
         StandIn.Step();
         Assert.Equal(new[] { "Style" }, Tips());
         Assert.True(Vector2.Distance(Indicators.Instance.transform.GetChild(0).position, parts[1].transform.position) < 0.3f);
+        var tip = Indicators.Instance.GetComponentInChildren<ToolTips>();
+        int bobs = DG.Tweening.DOTween.TotalPlayingTweens();
+        tip.showIndicator(Vector3.zero, ToolTips.Direction.FACE_BOTTOM_RIGHT, "Style");
+        tip.showIndicator(Vector3.zero, ToolTips.Direction.FACE_DEFAULT, "Style");
+        Assert.Equal((45, bobs), (Math.Round(tip.transform.eulerAngles.z), DG.Tweening.DOTween.TotalPlayingTweens()));
         StandIn.DragTo(from + new Vector2(300, -200));
         StandIn.Step();
         StandIn.EndDrag();

@@ -20,8 +20,9 @@ public class Level2Tests : GameTest
         var canvas = Prefabs.Stage(out _);
         var v = Prefabs.W("View", null, Vector3.zero);
         view = v.AddComponent<CrownPageViewController>();
-        view.preLoadTextures = new[] { Prefabs.Asset("Crown/Rough/yuan_shi1.png", BasePageManager.AssetType.UISprite) };
-        view.preLoadTextures[0].folder = BasePageManager.AssetPath.Resources;
+        // The stone's first picture, and a sheet from Resources, empty unless a test points Resources at the art.
+        view.preLoadTextures = new[] { Prefabs.Asset("Crown/Rough/yuan_shi1.png", BasePageManager.AssetType.UISprite), Prefabs.Asset("Crown/Rough", BasePageManager.AssetType.Sprites) };
+        view.preLoadTextures[1].folder = BasePageManager.AssetPath.Resources;
         Func<string, float, float, Transform> at = (n, x, y) => Prefabs.W(n, v.transform, new Vector3(x, y)).transform;
         view.bg = at("bg", 0, 0).gameObject.AddComponent<SpriteRenderer>();
         view.crown = at("crown", -3, 0);
@@ -187,6 +188,7 @@ public class Level2Tests : GameTest
     public void StoneHoversStepTheRoughStoneUntilItTurnsIntoTheNewCrown()
     {
         Ready();
+        Assert.NotNull(view.stone.sprite);
         Hover(stone, stoneCol, 80);
         Assert.Equal(0.7f, view.stone.color.g, 3);
         Assert.Equal(0f, ui.progressSlider.value);
@@ -232,6 +234,7 @@ public class Level2Tests : GameTest
     [Fact]
     public void FiveToolsLightTheChestWhoseGemsAndSocketsEndTheLevel()
     {
+        StandIn.ResourcesPath = StandIn.StreamingAssetsPath;
         Ready();
         FinishStone();
         Clear(towel, dirts, 23, 2);
@@ -281,6 +284,7 @@ public class Level2Tests : GameTest
         Assert.True(StandIn.RunUntil(() => StandIn.SceneName == "MapScene", 10f));
         Assert.Equal(3, UnlockManager.instance.GetUnlockMapLevel());
         Assert.Equal(1, UnlockManager.instance.GetLvCompleteCount());
+        Assert.DoesNotContain(StandIn.Logs, l => l.Contains("Destroying assets"));
     }
 
     [Fact]

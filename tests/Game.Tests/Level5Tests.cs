@@ -128,6 +128,9 @@ public class Level5Tests : GameTest
             }
         }
         Assert.Equal(3, ui.toolsFinishedCount);
+        // An object with no SpriteRenderer gets nothing, and nothing throws.
+        view.StartCoroutine(SpriteLoader.LoadTexture(SpriteLoader.ResourceType.StreamingAssets, "PartyDecoration/" + pics[0] + "2.png", view.gameObject));
+        StandIn.Step(2);
     }
 
     static void Strike(Transform match, LightPopup lp)
@@ -223,8 +226,12 @@ public class Level5Tests : GameTest
         cap.AddCaptureTarget(room.transform);
         cap.captureSize = Vector2.one;
         cap.outPutSprite = Prefabs.W("Out", null, Vector3.zero).AddComponent<SpriteRenderer>();
-        Assert.Equal(100, cap.Capture().width);
+        cap.outPutSprites = new[] { Prefabs.W("Outs", null, Vector3.zero).AddComponent<SpriteRenderer>() };
+        var shot = cap.Capture();
+        Assert.Equal(100, shot.width);
         cap.Capture();
+        // The second shot replaces the first everywhere, and the first is freed.
+        Assert.True(shot == null && cap.outPutSprites[0].sprite.texture == cap.outPutSprite.sprite.texture);
         Assert.Equal((0, LayerMask.NameToLayer("UI")), (room.layer, label.layer));
         Assert.Equal(1000f / 768, cap.outPutSprite.transform.localScale.x, 3);
         Assert.Equal(1f, cap.CaculateTransparentPercent("web"));

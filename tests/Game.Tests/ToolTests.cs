@@ -215,6 +215,7 @@ public class ToolTests : GameTest
             sdt = go.AddComponent<SpriteDragTool>();
             sdt.usedSprite = Prefabs.BlankSprite(100);
             sdt.dragZone = zone;
+            sdt.hoverSoundPath = "UI/shiny";
             AddPersistentListener(sdt.onDragMove, () => moves++);
         });
         Action<float, float> moveTo = (x, y) => { MousePosition = Scr(new Vector3(x, y, 0)); Step(); };
@@ -233,6 +234,13 @@ public class ToolTests : GameTest
         Step();
         Assert.Same(old, sr.sprite);
         Assert.Equal(new Vector3(2, 1, 0), sr.transform.position);
+        // Turned off while its looping hover sound plays: the sound stops too.
+        SetMouseButton(0, true);
+        moveTo(0, 0);
+        Assert.True(Playing("UI/shiny"));
+        sdt.gameObject.SetActive(false);
+        Run(1);
+        Assert.False(Playing("UI/shiny"));
     }
 
     [Fact]
@@ -332,7 +340,7 @@ public class ToolTests : GameTest
     [Fact]
     public void EffectsSlideToTheirAnchorAndDisAppearUISendsTheEnabledOnesAway()
     {
-        UIEffect e1 = null, kept = null, off = null;
+        UIEffect e1 = null, kept = null, off = null, bare = null;
         ViewEffect ve = null;
         int veGone = 0;
         Load(() =>
@@ -344,6 +352,7 @@ public class ToolTests : GameTest
             kept = Fx("kept", UIEffect.TargetType.BOTTOM);
             kept.showDisAppearEffect = false;
             off = Fx("off", UIEffect.TargetType.RIGHT);
+            bare = Prefabs.W("bare", null, Vector3.zero).AddComponent<UIEffect>();
             var root = Prefabs.UI("RateUs", canvas, Vector2.zero, new Vector2(1024, 768));
             ve = root.AddComponent<ViewEffect>();
             ve.effectTarget = Prefabs.UI("content", root.transform, Vector2.zero, new Vector2(400, 300)).transform;
@@ -369,7 +378,7 @@ public class ToolTests : GameTest
         Run(0.3f);
         Assert.InRange(e1.transform.position.x, anchor.x - 1, anchor.x - 0.01f);
         Run(0.3f);
-        Assert.True(e1 == null && ve == null);
+        Assert.True(e1 == null && ve == null && bare == null);
         Assert.Equal(still, new[] { kept.transform.position, off.transform.position });
     }
 
