@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 5: the home screen (shared/gaps/scenes.md §3.2) played from its buttons and keys.
+// The home screen played from its buttons and keys.
 public class HomeTests : GameTest
 {
     public static HomePageManager Home;

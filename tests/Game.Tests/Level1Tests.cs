@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Level 1 (the invitation) in the level frame, scenes.md §2.4-§2.6 and §3.5.
+// Level 1 (the invitation) in the level frame.
 public class Level1Tests : GameTest
 {
     static readonly string[] Kinds = { "Color", "Style", "Shade", "Character", "Seal" };

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Level2 (crown), shared/gaps/scenes.md §2.7, §3.6.
+// Level2 (crown).
 public class Level2Tests : GameTest
 {
     CrownUiController ui;

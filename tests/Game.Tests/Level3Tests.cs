@@ -9,7 +9,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 using static UnityEngine.StandIn;
 
-// Level3, hair (shared/gaps/scenes.md §3.7).
+// Level3, hair.
 public class Level3Tests : GameTest
 {
     HairDecorationPageViewController V;
@@ -196,7 +196,7 @@ public class Level3Tests : GameTest
         Assert.True(collider == null && V.hairStyle.GetComponent<PolygonCollider2D>() != null);
         Assert.True(UI.combTool.isToolFinished && UI.hairBowTool.GetComponent<Image>().raycastTarget);
 
-        // No block layer may be left behind (HairStylePopup mend).
+        // No block layer may be left behind.
         var shown = V.hairStyle.sprite;
         PickStyle(2);
         Until(() => !Any<HairStylePopup>());

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// Level 4, make-up (shared/gaps/scenes.md §3.8).
+// Level 4, make-up.
 public class Level4Tests : GameTest
 {
     PrincessMakeUpUIController ui;

@@ -13,7 +13,7 @@ public class Level5Tests : GameTest
     BaseTool[] tools;
     Collider2D[] webs;
 
-    // Level5 (scenes.md §3.9): the room in world units, the frame with five tools and three icon bars.
+    // Level5: the room in world units, the frame with five tools and three icon bars.
     void Build()
     {
         var canvas = Prefabs.Stage(out Camera cam);

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Level6 (party cutscene), EndingStoryScene and the dialogue box (scenes.md §3.10, §3.11).
+// Level6 (party cutscene), EndingStoryScene and the dialogue box.
 public class Level6Tests : GameTest
 {
     const string Line1 = "You are so beautiful today!";

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-// The level screen's frame as levels 1-5 hold it (shared/gaps/scenes.md §2.4-§2.6): the bars, the map,
+// The level screen's frame as levels 1-5 hold it: the bars, the map,
 // more-games and progress buttons, the tools and their icon bars, and the tips.
 public static class LevelFrame
 {

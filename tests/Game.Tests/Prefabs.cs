@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 // The editor's assets as the scripts load them: helpers that lay out objects, and every prefab
-// under Resources (shared/gaps/scenes.md §4), built the way the inspector wires them.
+// under Resources, built the way the inspector wires them.
 public static class Prefabs
 {
     // A UI object in canvas pixels under its parent.
@@ -245,7 +245,7 @@ public static class Prefabs
         return root;
     }
 
-    // The prefabs only Level2 loads (shared/gaps/scenes.md §4.1 GemPopup).
+    // The prefabs only Level2 loads (GemPopup).
     public static void RegisterLevel2()
     {
         StandIn.RegisterPrefab("GemPopup", () =>
@@ -274,7 +274,7 @@ public static class Prefabs
         return c.transform;
     }
 
-    // The Level3 popups (shared/gaps/scenes.md §4.1): hair style picker and braid.
+    // The Level3 popups: hair style picker and braid.
     public static void RegisterLevel3()
     {
         StandIn.RegisterPrefab("HairStylePopup", () =>
@@ -311,7 +311,7 @@ public static class Prefabs
         });
     }
 
-    // Level 4's popups (shared/gaps/scenes.md §4.1).
+    // Level 4's popups.
     public static void RegisterLevel4()
     {
         StandIn.RegisterPrefab("MakeUpEyePopup", () =>
@@ -358,7 +358,7 @@ public static class Prefabs
         return bar;
     }
 
-    // LightPopup (scenes.md §4.1): plate, candle row, match box and match, flames, candle, light and match tools.
+    // LightPopup: plate, candle row, match box and match, flames, candle, light and match tools.
     public static void RegisterLevel5()
     {
         StandIn.RegisterPrefab("LightPopup", () =>

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Issue 13: the store from the home Store button, purchases and restores reported by the SDK
+// The store from the home Store button, purchases and restores reported by the SDK
 // stand-in, video unlocks, the scene lock and ad pauses on a small Level5 screen.
 public class StoreTests : GameTest
 {

@@ -8,7 +8,7 @@ using Xunit;
 using static UnityEngine.StandIn;
 using Dir = ScrollButtonController.Direction;
 
-// Tool and component jobs the level scenes do not cover, each on a small scene (issue 14).
+// Tool and component jobs the level scenes do not cover, each on a small scene.
 public class ToolTests : GameTest
 {
     RectTransform canvas;
