@@ -89,8 +89,8 @@ public class BasePopUp : SoundView
 
 		// These listeners are removed in OnDestroy; adding them here means a popup destroyed
 		// before Start finishes still gets a remove call for listeners it never added.
-		Messenger.AddListener ("event_unlock_content", OnUnlockContents);
-		Messenger.AddListener ("event_unlock_level", OnUnlockLevels);
+		Messenger.AddListener (GameManager.EVENT_UNLOCK_CONTENT, OnUnlockContents);
+		Messenger.AddListener (GameManager.EVENT_UNLOCK_LEVEL, OnUnlockLevels);
     }
 
 	protected virtual void OnUnlockContents()
@@ -578,8 +578,8 @@ public class BasePopUp : SoundView
         loadedSprite.Clear();
         loadedTexture2D.Clear();
 
-		Messenger.RemoveListener ("event_unlock_content", OnUnlockContents);
-		Messenger.RemoveListener ("event_unlock_level", OnUnlockLevels);
+		Messenger.RemoveListener (GameManager.EVENT_UNLOCK_CONTENT, OnUnlockContents);
+		Messenger.RemoveListener (GameManager.EVENT_UNLOCK_LEVEL, OnUnlockLevels);
     }
 
     /// <summary>

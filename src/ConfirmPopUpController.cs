@@ -27,7 +27,7 @@ public class ConfirmPopUpController : MonoBehaviour {
     {
 		if (!string.IsNullOrEmpty (info))
 			this.txtInfo.text = info;
-		Messenger.DispatchEvent("event_popup");
+		Messenger.DispatchEvent(GameManager.EVENT_POPUP);
 
 		this.container.localScale = Vector3.zero;
 		// Callbacks accumulate across Show calls; all run once on close and are then cleared.

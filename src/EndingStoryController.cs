@@ -72,7 +72,7 @@ public class EndingStoryController : GamePageManager
             text.GetComponent<TypewriterEffect>().StartEffect();
             AudioManager.Instance.PlayMusic("Voice/Preview/ending", 1, false, false);
             // Returns to MapScene after a 4 second delay, giving the typewriter text time to show.
-            Loading.Create("MapScene", 4.0f);
+            Loading.Create(MyScenesConfigs.MapScene, 4.0f);
 
         });
     }

@@ -41,7 +41,7 @@ public class HomePageManager : GamePageManager
         // Blocks input for the whole intro; removed at the end of ShowUI, right after InitBtns.
         BlockLayer.Show("BlockLayer2");
         StartCoroutine(ShowAnim());
-        if (m_isFirstShow) EventHelper.sendEventByScene("HomeScene");
+        if (m_isFirstShow) EventHelper.sendEventByScene(MyScenesConfigs.HomeScene);
         m_isFirstShow = false;
     }
 
@@ -65,7 +65,7 @@ public class HomePageManager : GamePageManager
         var logoPos = logo.rectTransform.anchoredPosition;
         logoPos.y = 300;
         logo.rectTransform.anchoredPosition = logoPos;
-        AudioManager.Instance.PlaySoundEffect("Voice/HomePage/logo", 1f, 1f);
+        AudioManager.Instance.PlaySoundEffect(SoundConfigs.Voice_Logo, 1f, 1f);
         logo.AnimationState.TimeScale = 1;
         // When "appear" completes, switch to the looping "keep"; the name check stops other
         // completions from restarting it.
@@ -119,9 +119,9 @@ public class HomePageManager : GamePageManager
 
     private void OnClickPlay()
     {
-        AudioManager.Instance.PlaySoundEffect("Voice/HomePage/play", 1f, 0);
+        AudioManager.Instance.PlaySoundEffect(SoundConfigs.Voice_Play, 1f, 0);
         btnPlay.GetComponentInChildren<Particle2DUGUI>().Play();
-        Loading.Create("StoryScene", 1.6f);
+        Loading.Create(MyScenesConfigs.StoryScene, 1.6f);
     }
 
     private void OnClickRateUs()
@@ -136,7 +136,7 @@ public class HomePageManager : GamePageManager
 
     private void OnClickPrivacy()
     {
-        Application.OpenURL("https://www.pelmeren.com/privacy/");
+        Application.OpenURL(AppConfigs.Privacy_Url);
     }
 
     private void OnClickReset()
@@ -153,8 +153,8 @@ public class HomePageManager : GamePageManager
 
     private void OnClickLogo()
     {
-        AudioManager.Instance.StopSoundEffect("Voice/HomePage/logo");
-        AudioManager.Instance.PlaySoundEffect("Voice/HomePage/logo", 1, 0.5f);
+        AudioManager.Instance.StopSoundEffect(SoundConfigs.Voice_Logo);
+        AudioManager.Instance.PlaySoundEffect(SoundConfigs.Voice_Logo, 1, 0.5f);
     }
 
     private void Update()

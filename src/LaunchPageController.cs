@@ -8,7 +8,7 @@ public class LaunchPageController : MonoBehaviour
     // Use this for initialization
     private void Start()
     {
-        ModuleManager.Instance.EnterModule("comb1.0_studio", false);
+        ModuleManager.Instance.EnterModule(EventHelper.ScreenName_Launch, false);
         // Purchase IDs are trimmed and assigned before UnlockManager.instance.Init() is called.
         UnlockManager.full_version = AppConfigs.Iapid_unlockall.Trim();
         UnlockManager.all_content = AppConfigs.Iapid_decoration.Trim();
@@ -25,6 +25,6 @@ public class LaunchPageController : MonoBehaviour
     private IEnumerator Launch()
     {
         yield return new WaitForSeconds(5f);
-        SceneManager.LoadSceneAsync("HomeScene");
+        SceneManager.LoadSceneAsync(MyScenesConfigs.HomeScene);
     }
 }

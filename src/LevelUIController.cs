@@ -84,12 +84,12 @@ public class LevelUIController : MonoBehaviour {
     protected virtual void OnEnable()
     {
         // Listens only while enabled; tool-done events sent while disabled are lost.
-        Messenger.AddListener<string>("event_tool_done", OnToolDone);
+        Messenger.AddListener<string>(BaseTool.EVENT_TOOL_DONE, OnToolDone);
     }
 
     protected virtual void OnDisable()
     {
-        Messenger.RemoveListener<string>("event_tool_done", OnToolDone);
+        Messenger.RemoveListener<string>(BaseTool.EVENT_TOOL_DONE, OnToolDone);
     }
 
     protected virtual void Awake()
@@ -332,11 +332,11 @@ public class LevelUIController : MonoBehaviour {
 		// Level 6 is the last and leads to the ending scene; any other goes back to the map.
 		if (UnlockManager.currentLv == 6)
 		{
-			Loading.Create("EndingStoryScene", 3f);
+			Loading.Create(MyScenesConfigs.EndingScene, 3f);
 		}
 		else
 		{
-			Loading.Create("MapScene", 3f);
+			Loading.Create(MyScenesConfigs.MapScene, 3f);
 		}
 
         //记录完成关卡次数
@@ -367,14 +367,14 @@ public class LevelUIController : MonoBehaviour {
         {
             if (obj)
             {
-                Loading.Create("MapScene", 1f);
+                Loading.Create(MyScenesConfigs.MapScene, 1f);
             }
         });
     }
 
     private void ClickHome()
     {
-        Loading.Create("HomeScene", 1f);
+        Loading.Create(MyScenesConfigs.HomeScene, 1f);
     }
 
 

@@ -26,7 +26,7 @@ public class MapPageManager : GamePageManager
 
     protected override void OnLoadingRemoved()
     {
-        if (Loading.prevSceneName == "StoryScene")
+        if (Loading.prevSceneName == MyScenesConfigs.StoryScene)
         {
             // The map notice plays only when arriving from the story scene. Otherwise the UI shows
             // immediately.

@@ -18,6 +18,6 @@ public class MapUIController : MonoBehaviour
 
 	private void OnHomeBtnClick(GameObject go, PointerEventData eventData)
 	{
-		Loading.Create("HomeScene", 1f);
+		Loading.Create(MyScenesConfigs.HomeScene, 1f);
 	}
 }

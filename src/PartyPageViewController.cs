@@ -155,7 +155,7 @@ public class PartyPageViewController : MonoBehaviour
         }
 
         yield return new WaitForSeconds(3f);
-        Loading.Create("EndingStoryScene", 3f);
+        Loading.Create(MyScenesConfigs.EndingScene, 3f);
     }
 
 }

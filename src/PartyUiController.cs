@@ -23,7 +23,7 @@ public class PartyUIController : MonoBehaviour
         // The font grows by 5 each time an alert is created through this button.
         alert.txtInfo.fontSize += 5;
         // The map loads only when the confirm result is true.
-        alert.Show(string.Empty,(obj => { if(obj) Loading.Create("MapScene", 1f); }));
+        alert.Show(string.Empty,(obj => { if(obj) Loading.Create(MyScenesConfigs.MapScene, 1f); }));
     }
     
     public void ShowUI()

@@ -47,12 +47,12 @@ public class ScenLockedController : MonoBehaviour
         lockBtn.GetComponent<Button>().enabled = true;
 
         // Subscribed only after the intro. Remove and OnDestroy unsubscribe.
-        Messenger.AddListener("event_unlock_level", Remove);
+        Messenger.AddListener(GameManager.EVENT_UNLOCK_LEVEL, Remove);
     }
 
     void OnDestroy()
     {
-        Messenger.RemoveListener("event_unlock_level", Remove);
+        Messenger.RemoveListener(GameManager.EVENT_UNLOCK_LEVEL, Remove);
     }
 
     private void ShowVideoAlert()
@@ -78,7 +78,7 @@ public class ScenLockedController : MonoBehaviour
     /// </summary>
     public void OnClickMap()
     {
-        Loading.Create("MapScene");
+        Loading.Create(MyScenesConfigs.MapScene);
     }
 
     public void OnClickLock()
@@ -99,7 +99,7 @@ public class ScenLockedController : MonoBehaviour
     public void Remove()
     {
         AudioManager.Instance.PlaySoundEffect("UI/KeyUnlock");
-        Messenger.RemoveListener("event_unlock_level", Remove);
+        Messenger.RemoveListener(GameManager.EVENT_UNLOCK_LEVEL, Remove);
 
         this.enabled = false;
         m_yoyoTween.Kill();

@@ -110,7 +110,7 @@ public class StoryPageManager : GamePageManager
 				// Move and scale last 1.2s; the fade runs from 0.9s to 1.4s, and the scene loads
 				// only after it.
 				this.panel.GetComponent<CanvasGroup>().DOFade(0f,0.5f).SetDelay(0.9f).OnComplete(()=>{
-					Loading.Create("MapScene",0.5f);
+					Loading.Create(MyScenesConfigs.MapScene,0.5f);
 				});
 			}
         };
