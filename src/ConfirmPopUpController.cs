@@ -80,7 +80,7 @@ public class ConfirmPopUpController : MonoBehaviour {
 		
         if (prefab)
         {
-			RectTransform instance = GameObject.Instantiate(prefab) as RectTransform;
+			RectTransform instance = GameObject.Instantiate(prefab);
             instance.SetParent(GameObject.Find("/Canvas").transform);
             // SetParent keeps world scale and position by default, so both are reset relative to
             // the canvas.

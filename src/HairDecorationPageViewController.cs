@@ -313,7 +313,7 @@ public class HairDecorationPageViewController :PageViewController
 				if (hit == null || hit.Length == 0) {
 					// Away from the hair, the scale wobbles around 0.9 by sin(frameCount) * 0.1 to
 					// show it will be dropped.
-					float scale = Mathf.Sin ((float)Time.frameCount) * 0.1f;
+					float scale = Mathf.Sin (Time.frameCount) * 0.1f;
 					drager.transform.localScale = new Vector3 (0.9f + scale, 0.9f + scale, 1f);
 				} else {
 					obj.transform.localScale = Vector3.one * 0.9f;

@@ -28,7 +28,7 @@ public class Indicators : MonoBehaviour {
 		if (tips == null) {
 			return;
 		}
-		ToolTips t = (ToolTips)Instantiate (tips);
+		ToolTips t = Instantiate (tips);
 		t.transform.SetParent (this.transform, false);
 		if (dire == ToolTips.Direction.FACE_DEFAULT) {
 			t.showIndicator (pos, name);

@@ -401,7 +401,7 @@ public class LevelUIController : MonoBehaviour {
         {
             btnProgress.eulerAngles = Vector3.zero;
         });
-        GameObject particle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("particles_tools_settlement")) as GameObject;
+        GameObject particle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("particles_tools_settlement"));
         particle.transform.SetParent(GameObject.Find("/Canvas").transform, false);
         particle.transform.position = btnProgress.transform.position;
     }

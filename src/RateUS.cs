@@ -11,7 +11,7 @@ public class RateUS : SoundView {
 	public event Action OnCloseCallBack;
 	private bool m_clickEnable = true;
 	public static void ShowRateUS(Transform parent,Action callBack = null){
-		GameObject rateus = Instantiate (Resources.Load<GameObject>("RateUs")) as GameObject;
+		GameObject rateus = Instantiate (Resources.Load<GameObject>("RateUs"));
 		rateus.transform.SetParent (parent, false);
 		if (callBack != null) {
 			RateUS rateUs = rateus.GetComponent<RateUS> ();

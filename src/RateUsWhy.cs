@@ -11,7 +11,7 @@ public class RateUsWhy : SoundView {
 	public event Action OnCloseCallBack;
 	private bool m_clickEnable = true;
 	public static void ShowRateUsWhy(Transform parent,Action callBack = null){
-		GameObject rateus = Instantiate (Resources.Load<GameObject>("RateUsWhy")) as GameObject;
+		GameObject rateus = Instantiate (Resources.Load<GameObject>("RateUsWhy"));
 		rateus.transform.SetParent (parent, false);
 		if (callBack != null) {
 			RateUsWhy rateUs = rateus.GetComponent<RateUsWhy> ();

@@ -58,7 +58,7 @@ public class ScenLockedController : MonoBehaviour
     private void ShowVideoAlert()
     {
         string prefab = "MiniIapPopup";
-        Transform miniObj = GameObject.Instantiate<Transform>(Resources.Load<Transform>(prefab)) as Transform;
+        Transform miniObj = GameObject.Instantiate<Transform>(Resources.Load<Transform>(prefab));
         miniObj.SetParent(transform.parent);
         miniObj.localScale = Vector3.one;
         miniObj.localPosition = Vector3.zero;

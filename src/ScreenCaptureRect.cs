@@ -233,8 +233,8 @@ public class ScreenCaptureRect : MonoBehaviour
                     Vector3 ls = opSprite.transform.localScale;
                     // The factor is GetScreenWidth()*100/Screen.width; for example, 10.24 and 2048
                     // give 0.5.
-                    ls.x *=  (Native2dScreenUtil.GetScreenWidth() * 100) / (float)Screen.width;
-                    ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / (float)Screen.height;
+                    ls.x *=  (Native2dScreenUtil.GetScreenWidth() * 100) / Screen.width;
+                    ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / Screen.height;
                     opSprite.transform.localScale = ls;
                 }
             }
@@ -251,8 +251,8 @@ public class ScreenCaptureRect : MonoBehaviour
             if (!scaleOnce)
             {          
                 Vector3 ls = outPutSprite.transform.localScale;
-                ls.x *= (Native2dScreenUtil.GetScreenWidth() * 100) / (float)Screen.width;
-                ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / (float)Screen.height;
+                ls.x *= (Native2dScreenUtil.GetScreenWidth() * 100) / Screen.width;
+                ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / Screen.height;
                 outPutSprite.transform.localScale = ls;
             }
         }
@@ -270,8 +270,8 @@ public class ScreenCaptureRect : MonoBehaviour
                 foreach (var opSprite in uSprites)
                 {
                     Vector3 ls = opSprite.transform.localScale;
-                    ls.x *= (Native2dScreenUtil.GetScreenWidth() * 100) / (float)Screen.width;
-                    ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / (float)Screen.height;
+                    ls.x *= (Native2dScreenUtil.GetScreenWidth() * 100) / Screen.width;
+                    ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / Screen.height;
                     opSprite.transform.localScale = ls;
                 }
             }
@@ -287,8 +287,8 @@ public class ScreenCaptureRect : MonoBehaviour
             if (!scaleOnce)
             {
                 Vector3 ls = uSprite.transform.localScale;
-                ls.x *= (Native2dScreenUtil.GetScreenWidth() * 100) / (float)Screen.width;
-                ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / (float)Screen.height;
+                ls.x *= (Native2dScreenUtil.GetScreenWidth() * 100) / Screen.width;
+                ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / Screen.height;
                 uSprite.transform.localScale = ls;
             }
         }
@@ -302,8 +302,8 @@ public class ScreenCaptureRect : MonoBehaviour
                 foreach (var opPainter in outPutPainters)
                 {
                     Vector3 ls = opPainter.transform.localScale;
-                    ls.x *= (Native2dScreenUtil.GetScreenWidth() * 100) / (float)Screen.width;
-                    ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / (float)Screen.height;
+                    ls.x *= (Native2dScreenUtil.GetScreenWidth() * 100) / Screen.width;
+                    ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / Screen.height;
                     opPainter.transform.localScale = ls;
 
                 }
@@ -317,8 +317,8 @@ public class ScreenCaptureRect : MonoBehaviour
             if (!scaleOnce)
             {
                 Vector3 ls = outPutPainter.transform.localScale;
-                ls.x *= (Native2dScreenUtil.GetScreenWidth() * 100) / (float)Screen.width;
-                ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / (float)Screen.height;
+                ls.x *= (Native2dScreenUtil.GetScreenWidth() * 100) / Screen.width;
+                ls.y *= (Native2dScreenUtil.GetScreenHeight() * 100) / Screen.height;
                 outPutPainter.transform.localScale = ls;
             }
         }
