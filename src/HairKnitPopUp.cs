@@ -44,8 +44,7 @@ public class HairKnitPopUp : BasePopUp
 				StartCoroutine (SpriteLoader.LoadTexture (SpriteLoader.ResourceType.StreamingAssets, "HairDecoration/HairUp/hair_up" + m_step + ".png", hair.gameObject));
 				m_step++;
 			} else {
-				string path = string.Empty;
-				path = "HairDecoration/HairUp/hair_up" + m_step+"_"+HairDecorationPageManager.Instance.pageViewController.currentHairStyleIndex + ".png";
+				string path = "HairDecoration/HairUp/hair_up" + m_step+"_"+HairDecorationPageManager.Instance.pageViewController.currentHairStyleIndex + ".png";
 				StartCoroutine (SpriteLoader.LoadTexture (SpriteLoader.ResourceType.StreamingAssets,path, hair.gameObject));
 				// Stage 4 ends the braid: the popup closes after 1 s, and then the style is
 				// applied and the comb step finished.

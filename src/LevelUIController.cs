@@ -380,7 +380,7 @@ public class LevelUIController : MonoBehaviour {
 
     public void ShowProgressPopup(Transform btn)
     {
-        ProgressPopup progressPopup = BasePopUp.Show<ProgressPopup>("ProgressPopup", btnProgress);
+        BasePopUp.Show<ProgressPopup>("ProgressPopup", btnProgress);
         // The controller is stored in a static field, so the last caller wins.
         ProgressPopup.uiController = this;
     }

@@ -32,8 +32,7 @@ public class PrincessMakeUpUIController : LevelUIController
 		if (icons)
 		{
 			// Passing true includes inactive icons, so hidden icons are unlocked too.
-			var temp = icons.GetComponentsInChildren<ToolIconButton>(true);
-			foreach (var item in temp)
+			foreach (var item in icons.GetComponentsInChildren<ToolIconButton>(true))
 			{
 				item.Unlock(false);
 			}

@@ -250,9 +250,8 @@ public class UIEffect : Effect
         }
         // The offset is applied after the anchor is chosen. With TOP and an offset of (0,-0.5),
         // the target sits half a unit below the top centre.
-        float scale = 1;
-        targetPos.x = targetPos.x + (targetOffset.x) * scale;
-        targetPos.y = targetPos.y + (targetOffset.y) * scale;
+        targetPos.x = targetPos.x + targetOffset.x;
+        targetPos.y = targetPos.y + targetOffset.y;
         // Screen anchors come back with their own z, which is replaced by the target's depth.
         targetPos.z = effectTarget.position.z;
         return targetPos;
