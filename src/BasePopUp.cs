@@ -54,11 +54,11 @@ public class BasePopUp : SoundView
 
         // Raycasts stay off during the open animation and are turned back on only after OnShow, so
         // clicks cannot land mid-animation.
-        foreach (var app in animDisables)
+        foreach (var graphic in animDisables)
         {
-            if (app != null)
+            if (graphic != null)
             {
-                app.raycastTarget = false;
+                graphic.raycastTarget = false;
             }
         }
 
@@ -106,8 +106,8 @@ public class BasePopUp : SoundView
 		if(icons)
 		{
 			var toolIcons = icons.GetComponentsInChildren<ToolIconButton> (true);
-			foreach(var app in toolIcons)
-				app.Unlock(false);
+			foreach(var toolIcon in toolIcons)
+				toolIcon.Unlock(false);
 		}
 	}
 
@@ -303,11 +303,11 @@ public class BasePopUp : SoundView
             yield return container.DOScale(1, 0.8f).SetEase(Ease.OutQuart).WaitForCompletion();
         }
 
-        foreach (var app in animDisables)
+        foreach (var graphic in animDisables)
         {
-            if (app != null)
+            if (graphic != null)
             {
-                app.raycastTarget = true;
+                graphic.raycastTarget = true;
             }
         }
         OnShow();
@@ -556,22 +556,22 @@ public class BasePopUp : SoundView
             }
         }
 
-        foreach (var app in loadedSprite.Values)
+        foreach (var sprite in loadedSprite.Values)
         {
-            if (app != null)
+            if (sprite != null)
             {
-                if (app.textureRect.width == app.texture.width && app.textureRect.height == app.texture.height)
+                if (sprite.textureRect.width == sprite.texture.width && sprite.textureRect.height == sprite.texture.height)
                 {
-                    DestroyImmediate(app);
+                    DestroyImmediate(sprite);
                 }
             }
         }
 
-        foreach (var app in loadedTexture2D.Values)
+        foreach (var texture in loadedTexture2D.Values)
         {
-            if (app != null)
+            if (texture != null)
             {
-                DestroyImmediate(app);
+                DestroyImmediate(texture);
             }
         }
 

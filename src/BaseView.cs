@@ -207,13 +207,13 @@ public class BaseView : MonoBehaviour
 
 		// Sprites covering their whole texture were made with Sprite.Create and are destroyed
 		// here. Sub-rect sprites belong to a sheet and are left alone.
-		foreach (var texture in loadedSprite.Values)
+		foreach (var sprite in loadedSprite.Values)
 		{
-			if (texture == null) continue;
+			if (sprite == null) continue;
 
 			//精灵集 要使用 AtlasUtil.UnloadAtlas、不然引擎自动会删除这个图片集、再引用时会是空的！
-			if (texture.textureRect.width == texture.texture.width && texture.textureRect.height == texture.texture.height)
-				DestroyImmediate(texture);
+			if (sprite.textureRect.width == sprite.texture.width && sprite.textureRect.height == sprite.texture.height)
+				DestroyImmediate(sprite);
 		}
 
 		// The textures this view loaded are destroyed as well.

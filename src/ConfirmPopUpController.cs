@@ -80,13 +80,13 @@ public class ConfirmPopUpController : MonoBehaviour {
 		
         if (prefab)
         {
-			RectTransform instance = GameObject.Instantiate(prefab);
-            instance.SetParent(GameObject.Find("/Canvas").transform);
+			RectTransform popUp = GameObject.Instantiate(prefab);
+            popUp.SetParent(GameObject.Find("/Canvas").transform);
             // SetParent keeps world scale and position by default, so both are reset relative to
             // the canvas.
-            instance.localScale = Vector3.one;
-            instance.localPosition = Vector3.zero;
-			return instance.GetComponent<ConfirmPopUpController> ();
+            popUp.localScale = Vector3.one;
+            popUp.localPosition = Vector3.zero;
+			return popUp.GetComponent<ConfirmPopUpController> ();
         }
 		return null;
 	}

@@ -123,15 +123,15 @@ public class HairDecorationPageViewController :PageViewController
 
 			// Any accessory no longer over a UI-layer collider after the swap shrinks away and is
 			// destroyed.
-			SpriteDrag[] colliders = hairAccessoryContainer.GetComponentsInChildren<SpriteDrag> ();
-			if (colliders != null) {
-				foreach (SpriteDrag col in colliders) {
-					Collider2D[] hit = Physics2D.OverlapPointAll (col.transform.position, (1 << LayerMask.NameToLayer ("UI")));
+			SpriteDrag[] accessories = hairAccessoryContainer.GetComponentsInChildren<SpriteDrag> ();
+			if (accessories != null) {
+				foreach (SpriteDrag accessory in accessories) {
+					Collider2D[] hit = Physics2D.OverlapPointAll (accessory.transform.position, (1 << LayerMask.NameToLayer ("UI")));
 					if (hit == null || hit.Length == 0) {
-						Transform temp = col.transform;
+						Transform temp = accessory.transform;
 						// Removing SpriteDrag first stops the item from being dragged while it
 						// shrinks.
-						Destroy (col);
+						Destroy (accessory);
 						temp.DOScale (Vector3.zero, 0.3f).SetEase (Ease.InBack).OnComplete (() => {
 							Destroy (temp.gameObject);
 						});
@@ -151,9 +151,9 @@ public class HairDecorationPageViewController :PageViewController
 	/// Loads a PNG from streaming assets into the object's SpriteRenderer and runs callBack only
 	/// after a successful load.
 	/// </summary>
-	IEnumerator LoadTexture(string url,GameObject gameObject,Action callBack=null)
+	IEnumerator LoadTexture(string url,GameObject target,Action callBack=null)
 	{
-		SpriteRenderer sr = gameObject.GetComponent<SpriteRenderer> ();
+		SpriteRenderer sr = target.GetComponent<SpriteRenderer> ();
 		if (sr == null) {
 			yield return 0;
 		}

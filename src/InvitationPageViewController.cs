@@ -34,16 +34,16 @@ public class InvitationPageViewController : MonoBehaviour
     public ParticleSystem characterReplaceParticle;
     
     /// <summary>
-    /// Scratch array for the shuffle; result holds the pigeon order, a permutation of 0 to 3.
+    /// Scratch array for the shuffle; m_pigeonOrder holds its result, a permutation of 0 to 3.
     /// </summary>
-    private int[] index = new int[4];
+    private int[] m_shuffle = new int[4];
     private Animator healAnim;
     private bool m_healAnimStart;
     private Animator pigeonAnimator;
     private bool m_isDownFinish;
     private int m_pigeonCount;
     private bool m_pigeonShow;
-    private int[] result = new int[4];
+    private int[] m_pigeonOrder = new int[4];
     private SpriteCollisionTriggerTool m_invitationTool;
 
     public void Init()
@@ -179,10 +179,10 @@ public class InvitationPageViewController : MonoBehaviour
                 Destroy(m_invitationTool.cols[0].gameObject);
                 m_pigeonShow = false;
                 m_pigeonCount++;
-                // m_pigeonCount indexes result for counts 0 to 3; reaching 4 means all invitations
+                // m_pigeonCount indexes m_pigeonOrder for counts 0 to 3; reaching 4 means all invitations
                 // are delivered.
                 if (m_pigeonCount < 4)
-                    ShowPigeon(result[m_pigeonCount]);
+                    ShowPigeon(m_pigeonOrder[m_pigeonCount]);
                 else
                     InvitationPageManager.Instance.uiController.DelayLevelDone(0.5f);
             }
@@ -197,7 +197,7 @@ public class InvitationPageViewController : MonoBehaviour
 
     private void ShowInvitation()
     {
-        // The shuffle must fill result before the first ShowPigeon reads it.
+        // The shuffle must fill m_pigeonOrder before the first ShowPigeon reads it.
         RandomNum();
         InvitationPageManager.Instance.uiController.btnProgress.DOAnchorPosX(140, 0.5f);
         view1.DOMoveX(-10, 1);
@@ -209,7 +209,7 @@ public class InvitationPageViewController : MonoBehaviour
         invitation3.DOMoveX(0.64f, 0.5f).SetDelay(1.2f).SetEase(Ease.OutBack);
         invitation4.DOMoveX(2.05f, 0.5f).SetDelay(1.4f).SetEase(Ease.OutBack).OnComplete(() =>
         {
-            ShowPigeon(result[m_pigeonCount]);
+            ShowPigeon(m_pigeonOrder[m_pigeonCount]);
             AudioManager.Instance.PlaySoundEffect("Voice/Level1/dove", 1f, 0.5f);
         });
         AudioManager.Instance.PlaySoundEffect("UI/ticking", 1f, 0.9f);
@@ -220,18 +220,18 @@ public class InvitationPageViewController : MonoBehaviour
 
     private void RandomNum()
     {
-        for (var i = 0; i < index.Length; i++) index[i] = i;
+        for (var i = 0; i < m_shuffle.Length; i++) m_shuffle[i] = i;
 
         // Partial Fisher-Yates: pick from the first n entries, move the last unused entry into the
-        // picked slot, then shrink n. E.g. rindex 1 from [0,1,2,3] gives result[0]=1 and index
+        // picked slot, then shrink n. E.g. rindex 1 from [0,1,2,3] gives m_pigeonOrder[0]=1 and m_shuffle
         // [0,3,2,3] with n=3.
         var ran = new System.Random();
         var n = 4;
         for (var i = 0; i < 4; i++)
         {
             int rindex = ran.Next(0, n);
-            result[i] = index[rindex];
-            index[rindex] = index[n - 1];
+            m_pigeonOrder[i] = m_shuffle[rindex];
+            m_shuffle[rindex] = m_shuffle[n - 1];
             n--;
         }
     }

@@ -75,12 +75,12 @@ public class LightPopup : BasePopUp
     /// One swing is 0.3 s, looped 5 times. The rotation is reset to zero at the end so a later
     /// shake starts from level.
     /// </summary>
-    private void ShakeAnim(Transform transform)
+    private void ShakeAnim(Transform target)
     {
         Sequence squence = DOTween.Sequence();
-        squence.Append(transform.DOLocalRotate(new Vector3(0, 0, 18), 0.15f));
-        squence.Append(transform.DOLocalRotate(new Vector3(0, 0, -18), 0.15f)).SetLoops(5);
-        squence.Play().OnComplete(() => { transform.localEulerAngles = Vector3.zero; });
+        squence.Append(target.DOLocalRotate(new Vector3(0, 0, 18), 0.15f));
+        squence.Append(target.DOLocalRotate(new Vector3(0, 0, -18), 0.15f)).SetLoops(5);
+        squence.Play().OnComplete(() => { target.localEulerAngles = Vector3.zero; });
     }
 
     public void OnCandleHover(CollisionTriggerTool tool)

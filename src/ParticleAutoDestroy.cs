@@ -13,19 +13,19 @@ public class ParticleAutoDestroy : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        var test = true;
+        var allStopped = true;
         // The object is destroyed once every child system has stopped. Having no child systems at
         // all also counts, so such an object is destroyed on its first Update.
         foreach (var item in particleSystems)
         {
             if (!item.isStopped)
             {
-                test = false;
+                allStopped = false;
             }
         }
 
 
-        if (test)
+        if (allStopped)
             Destroy(this.gameObject);
 
     }

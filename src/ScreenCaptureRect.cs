@@ -106,7 +106,7 @@ public class ScreenCaptureRect : MonoBehaviour
             var trans = _captureList[i];
             setLayer(trans, LayerMask.NameToLayer(screenShotLayer));
         }
-        Texture2D tex = Test();
+        Texture2D tex = CaptureToOutputs();
         for (int i = 0; i < all.Count; i++)
         {
             all[i].gameObject.layer = _captureListLayer[i];
@@ -174,7 +174,7 @@ public class ScreenCaptureRect : MonoBehaviour
     }
 
 
-    private Texture2D Test()
+    private Texture2D CaptureToOutputs()
     {
 		Vector2 _size = captureSize * 100f;
 
@@ -355,8 +355,8 @@ public class ScreenCaptureRect : MonoBehaviour
     private Texture2D CaptureCamera(Camera camera, Rect rect)
     {
 
-        // The render texture is the size of the full screen, so the screen-pixel rect from Test
-        // can be read from it directly.
+        // The render texture is the size of the full screen, so the screen-pixel rect from
+        // CaptureToOutputs can be read from it directly.
         Rect clearRect = new Rect();
         clearRect.size = new Vector2(Screen.width, Screen.height);
         // 创建一个RenderTexture对象

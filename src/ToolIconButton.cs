@@ -155,14 +155,14 @@ public class ToolIconButton : MonoBehaviour, IPointerClickHandler
     /// <summary>
     /// Fires only when the toggle turns on from off; repeated on events and turning off do nothing.
     /// </summary>
-    void OnToggleChange(bool flag)
+    void OnToggleChange(bool isOn)
     {
-        if (flag && m_tg_default!=flag)
+        if (isOn && m_tg_default!=isOn)
         {
             onClickEvent.Invoke();
         }
         
-        m_tg_default = flag;
+        m_tg_default = isOn;
     }
 
     public enum LockType

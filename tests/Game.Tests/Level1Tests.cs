@@ -280,7 +280,7 @@ public class Level1Tests : GameTest
         for (int i = 0; i < 200; i++)
         {
             typeof(InvitationPageViewController).GetMethod("RandomNum", Private).Invoke(v, null);
-            var order = (int[])typeof(InvitationPageViewController).GetField("result", Private).GetValue(v);
+            var order = (int[])typeof(InvitationPageViewController).GetField("m_pigeonOrder", Private).GetValue(v);
             Assert.Equal(new[] { 0, 1, 2, 3 }, order.OrderBy(x => x));
             seen.Add(string.Join("", order));
         }
