@@ -559,9 +559,9 @@ public class IapPopUp : BasePopUp
             // Full version also removes ads.
             PluginManager.Instance.IsAdRemovedByIAP = true;
             //解锁内容
-            Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_CONTENT);
+            Messenger.DispatchEvent("event_unlock_content");
             //解锁关卡
-            Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_LEVEL);
+            Messenger.DispatchEvent("event_unlock_level");
         }
 
         // Refreshes the grey state; mini stores close instead, since they exist for one purchase.
@@ -580,7 +580,7 @@ public class IapPopUp : BasePopUp
             //UD标记已购买
             UnlockManager.instance.SaveUnlockAllContent();
             //解锁内容
-            Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_CONTENT);
+            Messenger.DispatchEvent("event_unlock_content");
         }
 
         InitBtns();
@@ -598,7 +598,7 @@ public class IapPopUp : BasePopUp
             //UD标记已购买
             UnlockManager.instance.SaveUnlockAllLevel();
             //解锁内容
-            Messenger.DispatchEvent(GameManager.EVENT_UNLOCK_LEVEL);
+            Messenger.DispatchEvent("event_unlock_level");
         }
 
         InitBtns();

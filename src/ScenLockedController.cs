@@ -47,18 +47,18 @@ public class ScenLockedController : MonoBehaviour
         lockBtn.GetComponent<Button>().enabled = true;
 
         // Subscribed only after the intro. Remove and OnDestroy unsubscribe.
-        Messenger.AddListener(GameManager.EVENT_UNLOCK_LEVEL, Remove);
+        Messenger.AddListener("event_unlock_level", Remove);
     }
 
     void OnDestroy()
     {
-        Messenger.RemoveListener(GameManager.EVENT_UNLOCK_LEVEL, Remove);
+        Messenger.RemoveListener("event_unlock_level", Remove);
     }
 
     private void ShowVideoAlert()
     {
         string prefab = "MiniIapPopup";
-        Transform miniObj = GameObject.Instantiate<Transform>(Resources.Load<Transform>(prefab));
+        Transform miniObj = GameObject.Instantiate<Transform>(Resources.Load<Transform>(prefab)) as Transform;
         miniObj.SetParent(transform.parent);
         miniObj.localScale = Vector3.one;
         miniObj.localPosition = Vector3.zero;
@@ -78,7 +78,7 @@ public class ScenLockedController : MonoBehaviour
     /// </summary>
     public void OnClickMap()
     {
-        Loading.Create(MyScenesConfigs.MapScene);
+        Loading.Create("MapScene");
     }
 
     public void OnClickLock()
@@ -99,7 +99,7 @@ public class ScenLockedController : MonoBehaviour
     public void Remove()
     {
         AudioManager.Instance.PlaySoundEffect("UI/KeyUnlock");
-        Messenger.RemoveListener(GameManager.EVENT_UNLOCK_LEVEL, Remove);
+        Messenger.RemoveListener("event_unlock_level", Remove);
 
         this.enabled = false;
         m_yoyoTween.Kill();
