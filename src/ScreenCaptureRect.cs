@@ -162,14 +162,14 @@ public class ScreenCaptureRect : MonoBehaviour
 
 	#region private 
 
-    private void setLayer(Transform parent, int index)
+    private void setLayer(Transform parent, int layer)
     {
-        parent.gameObject.layer = index;
+        parent.gameObject.layer = layer;
         for (int i = 0; i < parent.childCount; i++)
         {
             Transform child = parent.GetChild(i);
-            child.gameObject.layer = index;
-            setLayer(child, index);
+            child.gameObject.layer = layer;
+            setLayer(child, layer);
         }
     }
 
